@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace Sysanix.Controls
+{
+    public class BorderlessEntry : Entry
+    {
+		public BorderlessEntry()
+		{
+		}
+	}
+}

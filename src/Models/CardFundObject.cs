@@ -1,0 +1,10 @@
+namespace Sysanix.Models
+{
+    public class CardFundObject
+    {
+        public int amount { get; set; }
+        public CardFundObject()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Sysanix.Styles
+{
+    public partial class Lines : ResourceDictionary
+    {
+        public Lines()
+        {
+            InitializeComponent();
+        }
+    }
+}

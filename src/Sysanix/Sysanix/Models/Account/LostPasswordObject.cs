@@ -1,0 +1,7 @@
+namespace Sysanix.Models
+{
+    public class LostPasswordObject
+    {
+        public string email { get; set; }
+    }
+}

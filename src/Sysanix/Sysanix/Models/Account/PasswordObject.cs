@@ -1,0 +1,8 @@
+namespace Sysanix.Models
+{
+    public class PasswordObject
+    {
+        public string oldPassword { get; set; }
+        public string newPassword { get; set; }
+    }
+}

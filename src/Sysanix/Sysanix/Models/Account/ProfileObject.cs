@@ -1,0 +1,16 @@
+namespace Sysanix.Models
+{
+    public class ProfileObject
+    {
+        public string id { get; set; }
+        public string unamefirst { get; set; }
+        public string unamelast { get; set; }
+        public string uaddress1 { get; set; }
+        public string uaddress2 { get; set; }
+        public string ucity { get; set; }
+        public string ustate { get; set; }
+        public string uzip { get; set; }
+        public string uphone { get; set; }
+        public string uemail { get; set; }   
+    }
+}

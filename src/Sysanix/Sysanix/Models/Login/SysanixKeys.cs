@@ -1,0 +1,7 @@
+namespace Sysanix.Models
+{
+    public class SysanixKeys
+    {
+        public string token { get; set; }
+    }
+}
