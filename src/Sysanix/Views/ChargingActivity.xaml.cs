@@ -82,6 +82,22 @@ namespace Sysanix.Views
             }
         }
 
+		private void TransactionSelected(object sender, EventArgs e)
+		{
+
+
+			var frame = (Frame)sender;
+			var dataitem = (Transaction)frame.BindingContext;
+			
+			DetailPage DetailPage = new DetailPage(); // XAML page
+			
+			DetailPage.ClearDetail();
+			DetailPage.selectedTransaction = dataitem;
+			
+			Shell.Current.Navigation.PushAsync(DetailPage, true);
+
+		}
+
         void ScreenSizeChanged(object sender, EventArgs e)
         {
             if (Device.RuntimePlatform == "iOS")

@@ -1,7 +1,6 @@
 using Sysanix.Models;
 using System;
 using Xamarin.Forms;
-using System.Net;
 using Xamarin.Essentials;
 
 namespace Sysanix.Views

@@ -5,10 +5,6 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.StyleSheets;
 using Sysanix.Models;
-using Sysanix.Interfaces;
-using Sysanix.ViewModels;
-using Sysanix.Renderers;
-using ZXing.Net.Mobile.Forms;
 using ZXing.Mobile;
 
 namespace Sysanix.Views

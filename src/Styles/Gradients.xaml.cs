@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Sysanix.Styles
+{
+    public partial class Gradients : ResourceDictionary
+    {
+        public Gradients()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace Sysanix.Styles
+{
+    public partial class Grids : ResourceDictionary
+    {
+        public Grids()
+        {
+            InitializeComponent();
+        }
+    }
+}
