@@ -1,0 +1,261 @@
+using System;
+using System.Linq;
+using Sysanix.Controls;
+using Sysanix.Views;
+using SysanixApi;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Sysanix.Tests
+{
+    public class ProfileTests
+    {
+        static SysanixServer server => AppRun.server;
+
+        // a user set up on the server before logging in on the login page
+        static AppRun Login(string email, Action<User> setup)
+        {
+            AppRun.NewUser(email);
+            setup(server.Users.Find(u => u.email == email));
+            AppRun run = new AppRun();
+            run.Shows<LoginPage>();
+            run.Type("email", email);
+            run.Type("upassword", "secret1");
+            run.Click("LOG IN");
+            return run;
+        }
+
+        static void Charged(User user, int daysago, double kwh, double amount)
+        {
+            DateTime end = DateTime.UtcNow.AddDays(-daysago);
+            server.Transactions.Add(new Transaction { user = user, station = server.Stations[0], connect = end.AddMinutes(-90), disconnect = end, tkWh = kwh, tAmount = amount });
+        }
+
+        static void Nav(AppRun run, string button)
+        {
+            FloatingNav nav = run.Find<FloatingNav>("floatingnav");
+            if (button == "charge") run.Tap((View)nav.FindByName("charge"));
+            else ((Frame)nav.FindByName(button)).Descendants().OfType<ImageButton>().First().SendClicked();
+        }
+
+        // clicks the button and waits for the alert (which may come before the click returns)
+        static void Says(AppRun run, string button, string message)
+        {
+            int count = run.alerts.Count;
+            run.Click(button);
+            run.Until(() => run.alerts.Skip(count).Contains(message));
+        }
+
+        static string Text(AppRun run, string name) => run.Find<Label>(name).Text;
+
+        static string[] Totals(AppRun run) => run.Find<FlexLayout>("chargesummarydetails").Descendants().OfType<Label>().Where((l, i) => i % 2 == 0).Select(l => l.Text).ToArray();
+
+        static Label Link(AppRun run, string text) => run.page.Descendants().OfType<Label>().First(l => l.Text == text);
+
+        // job 15: the history tab shows the 30 days' totals and the transactions; tapping one shows its detail; offline: the alert
+        [Fact]
+        public void HistoryShowsSummaryTransactionsAndDetail()
+        {
+            AppRun run = Login("history@example.com", u => { Charged(u, 2, 12.34, 3.09); Charged(u, 40, 20, 5); });
+            run.Shows<ScanPage>();
+            Nav(run, "history");
+            run.Shows<ChargingActivity>();
+            CollectionView list = run.Find<CollectionView>("history");
+            run.Until(() => list.ItemViews.Count == 2);
+            Assert.Equal(new[] { "12.3 kWh", "1 hrs", "$3.09" }, new[] { Text(run, "summarykwh"), Text(run, "summaryhours"), Text(run, "summaryamount") });
+            Label[] first = list.ItemViews[0].Descendants().OfType<Label>().ToArray();
+            Assert.Equal(new[] { "12.3 kWh", "1:30", "$3.09" }, first.Skip(1).Select(l => l.Text));
+
+            run.Tap((View)list.ItemViews[0]);
+            DetailPage detail = run.Shows<DetailPage>();
+            Assert.Equal(first[0].Text, detail.Descendants().OfType<Label>().ElementAt(1).Text);
+            Assert.Contains("$3.09", detail.Descendants().OfType<Label>().Select(l => l.Text));
+
+            AppRun.Network(false);
+            detail.Navigation.PopAsync();
+            Assert.Equal("You are not connected to the Internet.", run.Alert());
+        }
+
+        // job 16: name, email, latest charge, TOTAL / MONTH / YEAR totals and the balance of a user with a card on file
+        [Fact]
+        public void ProfileShowsUserLatestChargeTotalsAndBalance()
+        {
+            AppRun run = Login("profile@example.com", u => { u.iscardonfile = true; u.balance = 1234; Charged(u, 2, 10, 2.5); Charged(u, 100, 20, 5); Charged(u, 400, 40, 10); });
+            run.Shows<ScanPage>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Until(() => run.Find<View>("chargesummarydetails").IsVisible && Text(run, "balanceamount") != "");
+            Assert.Equal(new[] { "Ada Volt", "profile@example.com", "$12.34" }, new[] { Text(run, "username"), Text(run, "useremail"), Text(run, "balanceamount") });
+            Assert.Equal(new[] { "1:30", "10 kWh", "$2.50" }, new[] { Text(run, "latestduration"), Text(run, "latestkwh"), Text(run, "latestamount") });
+            Assert.Equal(new[] { "70 kWh", "4 hrs", "$17.50" }, Totals(run));
+            run.Tap(Link(run, "MONTH"));
+            Assert.Equal(new[] { "10 kWh", "1 hrs", "$2.50" }, Totals(run));
+            run.Tap(Link(run, "YEAR"));
+            Assert.Equal(new[] { "30 kWh", "3 hrs", "$7.50" }, Totals(run));
+            run.Tap(Link(run, "TOTAL"));
+            Assert.Equal("70 kWh", Totals(run)[0]);
+        }
+
+        // job 16: ADD $10 fails while billing is unpaid; once paid, ADD $25 adds to the balance
+        [Fact]
+        public void AddFundsNeedsPaidBilling()
+        {
+            AppRun run = Login("funds@example.com", u => u.iscardonfile = true);
+            run.Shows<ScanPage>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Until(() => Text(run, "balanceamount") == "$0.00");
+            Says(run, "ADD $10", "Oops! Request failed. Please try again.");
+            server.Billing.Paid = true;
+            Says(run, "ADD $25", "Your Sysanix account has been updated.");
+            Assert.Equal(2500, server.Users.Find(u => u.email == "funds@example.com").balance);
+            Nav(run, "history");
+            run.Shows<ChargingActivity>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Until(() => Text(run, "balanceamount") == "$25.00");
+        }
+
+        // job 16: the profile window saves on the server (an empty field is refused); the password window checks its fields and the old password
+        [Fact]
+        public void ProfileAndPasswordWindows()
+        {
+            AppRun run = Login("window@example.com", u => { });
+            run.Shows<ScanPage>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Click("UPDATE PROFILE");
+            run.Shows<ProfileModal>();
+            run.Type("unamefirst", "");
+            Says(run, "UPDATE", "All fields are required");
+            run.Type("unamefirst", "Grace");
+            Says(run, "UPDATE", "Your profile has been updated.");
+            run.Shows<ProfilePage>();
+            run.Until(() => Text(run, "username") == "Grace Volt");
+            Assert.Equal("Grace", server.Users.Find(u => u.email == "window@example.com").namefirst);
+
+            run.Click("CHANGE PASSWORD");
+            run.Shows<PasswordModal>();
+            Says(run, "UPDATE", "All fields are required");
+            run.Type("oldpassword", "wrong1");
+            run.Type("upassword", "newpass1");
+            run.Type("upassword2", "newpass2");
+            Says(run, "UPDATE", "Passwords must match");
+            run.Type("upassword2", "newpass1");
+            Says(run, "UPDATE", "Oops! Update failed. Please try again.");
+            run.Type("oldpassword", "secret1");
+            Says(run, "UPDATE", "Your password has been updated.");
+            run.Shows<ProfilePage>();
+            Assert.Equal("newpass1", server.Users.Find(u => u.email == "window@example.com").password);
+        }
+
+        // job 16: CANCEL SUBSCRIPTION (confirmed), RFID tokens added (10 digits only) and deleted (confirmed), LOG OUT
+        [Fact]
+        public void SubscriptionRfidTokensAndLogout()
+        {
+            AppRun run = Login("rfid@example.com", u => u.issubscribed = true);
+            User user = server.Users.Find(u => u.email == "rfid@example.com");
+            run.Shows<ScanPage>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.answer = true;
+            Says(run, "CANCEL SUBSCRIPTION", "Your subscription has been canceled.");
+            Assert.False(user.issubscribed);
+
+            run.Click("ADD RFID TOKEN");
+            run.Shows<RFIDmodal>();
+            run.Type("rfidentry", "12345");
+            Says(run, "ADD TOKEN", "Token numbers are 10 digits long");
+            run.Type("rfidentry", "1234567890");
+            Says(run, "ADD TOKEN", "Your RFID token has been added.");
+            run.Shows<ProfilePage>();
+            run.Until(() => run.Find<StackLayout>("rfidtokens").Descendants().OfType<Label>().Any(l => l.Text == "1234567890"));
+            Says(run, "X", "Token 1234567890 has been deleted.");
+            Assert.Equal("DISABLED", server.Rfids.Single(r => r.user == user).itemStatus);
+            Assert.Empty(run.Find<StackLayout>("rfidtokens").Children);
+
+            run.Click("LOG OUT");
+            run.Shows<LoginPage>();
+            run.Until(() => !server.Tokens.ContainsValue(user));
+        }
+    
+
+        // job 17: profile's Help link lists the categories, one shows its questions and answers; the contact form sends (an empty one is refused)
+        [Fact]
+        public void HelpCategoriesAndContactForm()
+        {
+            AppRun run = Login("help@example.com", u => { });
+            run.Shows<ScanPage>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Tap(Link(run, "Help"));
+            HelpPage help = run.Shows<HelpPage>();
+            CollectionView categories = run.Find<CollectionView>("catlist");
+            Assert.Equal(new[] { "General Questions", "How To Charge" }, categories.ItemViews.Take(2).Select(v => v.Descendants().OfType<Label>().First().Text));
+            categories.SelectedItem = categories.ItemViews[1].BindingContext;
+            HelpCategoryPage category = run.Shows<HelpCategoryPage>();
+            string[] texts = category.Descendants().OfType<Label>().Select(l => l.Text).ToArray();
+            Assert.Equal(new[] { "How To Charge", "How do I access a Sysanix charger?" }, texts.Take(2));
+            Assert.StartsWith("By simply downloading", texts[2]);
+
+            category.Navigation.PopAsync();
+            run.Shows<HelpPage>();
+            Says(run, "SUBMIT", "All fields are required");
+            run.Type("contactsubject", "Billing");
+            run.Type("contactmessage", "Two charges");
+            Says(run, "SUBMIT", "Your message has been sent to Sysanix.");
+            Assert.Contains("help@example.com: Billing: Two charges", server.Messages);
+        }
+
+        // job 17: "Report an Issue" on the charge page opens the contact window, which sends (an empty one is refused)
+        [Fact]
+        public void ReportAnIssueFromChargePage()
+        {
+            Station station = server.Stations[0];
+            AppRun run = Login("issue@example.com", u => { u.iscardonfile = true; server.Charges.Add(new Charge { user = u, station = station, start = DateTime.UtcNow }); });
+            try
+            {
+                run.Shows<ChargePage>();
+                run.Tap(Link(run, "Report an Issue"));
+                run.Shows<ContactModal>();
+                Says(run, "SUBMIT", "All fields are required");
+                run.Type("contactsubject", "Cable");
+                run.Type("contactmessage", "Loose plug");
+                Says(run, "SUBMIT", "Your message has been sent to Sysanix.");
+                run.Shows<ChargePage>();
+                Assert.Contains("issue@example.com: Cable: Loose plug", server.Messages);
+            }
+            finally { server.EndCharge(station.sSerialNo, "Complete"); }
+        }
+
+        // job 18: the bar's history, scan and profile buttons switch tabs; scan shows the charge page while a charge is active
+        [Fact]
+        public void NavigationBarSwitchesTabs()
+        {
+            AppRun run = Login("nav@example.com", u => u.iscardonfile = true);
+            run.Shows<ScanPage>();
+            Nav(run, "history");
+            run.Shows<ChargingActivity>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            Nav(run, "charge");
+            run.Shows<ScanPage>();
+
+            Sysanix.Host.Phone.AnswerPrompt = p => "70";
+            run.Click("ENTER CODE");
+            run.Shows<ScanComplete>();
+            try
+            {
+                run.Shows<ChargePage>();
+                run.Until(() => server.Charges.Any(c => c.user.email == "nav@example.com" && c.end == null));
+                Nav(run, "profile");
+                run.Shows<ProfilePage>();
+                run.Tap(Link(run, "Charging History"));
+                run.Shows<ChargingActivity>();
+                Nav(run, "charge");
+                run.Shows<ChargePage>();
+            }
+            finally { server.EndCharge("SX-0070", "Complete"); }
+        }
+    }
+}

@@ -1,0 +1,210 @@
+using System;
+using System.IO;
+using System.Linq;
+using SkiaSharp;
+using Sysanix.Views;
+using SysanixApi;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Sysanix.Tests
+{
+    public class StationTests
+    {
+        static User ServerUser(string email) => AppRun.server.Users.Find(u => u.email == email);
+
+        // a user whose card is already on file on the server, logged in and waiting on the scan page
+        static AppRun CardUser(string email)
+        {
+            AppRun.NewUser(email);
+            AppRun.server.PaymentMethods.Add("pm_" + email);
+            ServerUser(email).paymentmethod = "pm_" + email;
+            ServerUser(email).iscardonfile = true;
+            AppRun run = new AppRun();
+            run.Shows<LoginPage>();
+            run.Type("email", email);
+            run.Type("upassword", "secret1");
+            run.Click("LOG IN");
+            run.Shows<ScanPage>();
+            return run;
+        }
+
+        static void EnterCard(AppRun run, string number)
+        {
+            run.Click("ADD CREDIT CARD");
+            run.Shows<StripeModal>();
+            run.Type("cardnumber", number);
+            run.Find<Picker>("monthpicker").SelectedIndex = 11;
+            run.Find<Picker>("yearpicker").SelectedIndex = 1;
+            run.Type("cardcvc", "123");
+            run.Click("SAVE");
+        }
+
+        static string[] StationLabels(AppRun run) =>
+            run.page.Descendants().OfType<Label>().Where(l => l.Parent == run.Find<FlexLayout>("station") && l.Text != null).Skip(1).Select(l => l.Text).ToArray();
+
+        // the charge page has started the charge on the server; the station ends it so the next test finds it free
+        static void ChargeStarted(AppRun run, string email, string serial)
+        {
+            run.Shows<ChargePage>();
+            run.Until(() => AppRun.server.Charges.Any(c => c.end == null && c.user == ServerUser(email) && c.station.sSerialNo == serial));
+            AppRun.server.EndCharge(serial, "Complete");
+        }
+
+        static string QrPicture(string text)
+        {
+            ZXing.Common.BitMatrix matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 200, 200);
+            string file = Path.Combine(Path.GetTempPath(), "sysanix-qr-" + Guid.NewGuid() + ".png");
+            using (SKBitmap bitmap = new SKBitmap(200, 200))
+            {
+                for (int x = 0; x < 200; x++)
+                    for (int y = 0; y < 200; y++)
+                        bitmap.SetPixel(x, y, matrix[x, y] ? SKColors.Black : SKColors.White);
+                using (FileStream stream = File.Create(file))
+                    bitmap.Encode(stream, SKEncodedImageFormat.Png, 100);
+            }
+            return file;
+        }
+
+        // job 7: without a card only ADD CREDIT CARD; a good card goes to Stripe, the server has it on file, SCAN/ENTER CODE appear
+        [Fact]
+        public void AddCreditCardPutsCardOnFile()
+        {
+            AppRun run = AppRun.LoggedIn("card@example.com");
+            Assert.True(run.Find<Button>("addcardbutton").IsVisible);
+            Assert.False(run.Find<FlexLayout>("buttonrow").IsVisible);
+
+            EnterCard(run, "4242424242424242");
+            Assert.Equal("Your credit card has been saved.", run.Alert());
+            run.Shows<ScanPage>();
+            Assert.True(run.Find<FlexLayout>("buttonrow").IsVisible);
+            Assert.False(run.Find<Button>("addcardbutton").IsVisible);
+            Assert.True(ServerUser("card@example.com").iscardonfile);
+            Assert.Contains(ServerUser("card@example.com").paymentmethod, AppRun.server.PaymentMethods);
+        }
+
+        // job 7 mistake: a bad card number gives Stripe's card error and no card on file
+        [Fact]
+        public void BadCardNumberIsRefused()
+        {
+            AppRun run = AppRun.LoggedIn("badcard@example.com");
+            EnterCard(run, "4242424242424241");
+            Assert.Equal("Your card number is incorrect.", run.Alert());
+            Assert.IsType<StripeModal>(run.page);
+            Assert.False(ServerUser("badcard@example.com").iscardonfile);
+        }
+
+        // job 8: ENTER CODE 70 shows the station, then after three seconds the charge page starts the charge
+        [Fact]
+        public void EnteredCodeShowsStationThenCharge()
+        {
+            AppRun run = CardUser("enter@example.com");
+            Sysanix.Host.Phone.AnswerPrompt = p => "70";
+            run.Click("ENTER CODE");
+            run.Shows<ScanComplete>();
+            run.Until(() => run.Find<FlexLayout>("station").IsVisible);
+            Assert.Equal(new[] { "100 Main Street, Level 2", "Springfield, IL", "ID: 70" }, StationLabels(run));
+            ChargeStarted(run, "enter@example.com", "SX-0070");
+            Assert.Empty(run.alerts);
+        }
+
+        // job 8 mistakes: unknown and unavailable codes alert and return to scan; "Not My Code!" returns; then FORCE START CHARGE starts at once
+        [Fact]
+        public void EnteredCodeMistakesNotMyCodeAndForceStart()
+        {
+            AppRun run = CardUser("entermistakes@example.com");
+            Sysanix.Host.Phone.AnswerPrompt = p => "99";
+            run.Click("ENTER CODE");
+            Assert.Equal("Station not found. Please try again.(Error 404)", run.Alert());
+            run.Shows<ScanPage>();
+
+            Sysanix.Host.Phone.AnswerPrompt = p => "72";
+            run.Click("ENTER CODE");
+            Assert.Equal("That station is not available for charging.", run.Alert());
+            run.Shows<ScanPage>();
+
+            Sysanix.Host.Phone.AnswerPrompt = p => "70";
+            run.Click("ENTER CODE");
+            run.Shows<ScanComplete>();
+            run.Until(() => run.Find<FlexLayout>("station").IsVisible);
+            run.Tap(run.page.Descendants().OfType<Label>().First(l => l.Text == "Not My Code!"));
+            run.Shows<ScanPage>();
+            run.Settle(3.5);
+            Assert.IsType<ScanPage>(run.page);
+
+            run.Click("ENTER CODE");
+            run.Until(() => run.page is ScanComplete && run.Find<FlexLayout>("station").IsVisible);
+            run.Click("FORCE START CHARGE");
+            ChargeStarted(run, "entermistakes@example.com", "SX-0070");
+        }
+
+        // job 9: SCAN CODE reads the camera's QR picture of 70: the station, then the charge page
+        [Fact]
+        public void ScannedCodeShowsStationThenCharge()
+        {
+            AppRun run = CardUser("scan@example.com");
+            Environment.SetEnvironmentVariable("SYSANIX_CAMERA", QrPicture("70"));
+            run.Click("SCAN CODE");
+            run.Shows<ScanComplete>();
+            run.Until(() => run.Find<FlexLayout>("station").IsVisible);
+            Assert.Equal(new[] { "100 Main Street, Level 2", "Springfield, IL", "ID: 70" }, StationLabels(run));
+            ChargeStarted(run, "scan@example.com", "SX-0070");
+        }
+
+        // job 9 mistake: a picture with no QR code: nothing happens
+        [Fact]
+        public void PictureWithoutCodeDoesNothing()
+        {
+            AppRun run = CardUser("noscan@example.com");
+            string file = Path.Combine(Path.GetTempPath(), "sysanix-blank-" + Guid.NewGuid() + ".png");
+            using (SKBitmap bitmap = new SKBitmap(200, 200))
+            using (FileStream stream = File.Create(file))
+            {
+                bitmap.Erase(SKColors.White);
+                bitmap.Encode(stream, SKEncodedImageFormat.Png, 100);
+            }
+            Environment.SetEnvironmentVariable("SYSANIX_CAMERA", file);
+            run.Click("SCAN CODE");
+            run.Settle(1);
+            Assert.IsType<ScanPage>(run.page);
+            Assert.Empty(run.alerts);
+            Assert.Null(App._qrcode);
+        }
+
+        // job 10: station 73 needs a subscription; with billing paid SUBSCRIBE subscribes on the server and goes on to charge
+        [Fact]
+        public void SubscriptionPaidStartsCharge()
+        {
+            AppRun run = CardUser("subscribe@example.com");
+            AppRun.server.Billing.Paid = true;
+            Sysanix.Host.Phone.AnswerPrompt = p => "73";
+            run.Click("ENTER CODE");
+            run.Shows<SubscriptionModal>();
+            run.Click("SUBSCRIBE");
+            Assert.Equal("Your Sysanix subscription has started. Your vehicle will now begin charging.", run.Alert());
+            Assert.True(ServerUser("subscribe@example.com").issubscribed);
+            ChargeStarted(run, "subscribe@example.com", "SX-0073");
+        }
+
+        // job 10 mistakes: unpaid billing declines the subscription, CANCEL closes the window; both return to scan
+        [Fact]
+        public void SubscriptionDeclinedOrCancelledReturnsToScan()
+        {
+            AppRun run = CardUser("subdeclined@example.com");
+            Sysanix.Host.Phone.AnswerPrompt = p => "73";
+            run.Click("ENTER CODE");
+            run.Shows<SubscriptionModal>();
+            run.Click("SUBSCRIBE");
+            Assert.Equal("We were unable to start your Sysanix subscription.", run.Alert());
+            run.Shows<ScanPage>();
+
+            run.Click("ENTER CODE");
+            run.Shows<SubscriptionModal>();
+            run.Click("CANCEL");
+            run.Shows<ScanPage>();
+            Assert.Single(run.alerts);
+            Assert.False(ServerUser("subdeclined@example.com").issubscribed);
+            Assert.DoesNotContain(AppRun.server.Charges, c => c.user == ServerUser("subdeclined@example.com"));
+        }
+    }
+}
