@@ -1,4 +1,4 @@
-// Stand-in for SkiaSharp.Views.Forms: a canvas view that paints on a raster SkiaSharp surface of its requested size.
+// Stand-in for SkiaSharp.Views.Forms: a canvas view that paints on a raster SkiaSharp surface of its requested size in device pixels.
 using System;
 using Xamarin.Forms;
 
@@ -24,7 +24,8 @@ namespace SkiaSharp.Views.Forms
         {
             double width = WidthRequest > 0 ? WidthRequest : Xamarin.Forms.Forms.ScreenSize.Width;
             double height = HeightRequest > 0 ? HeightRequest : Xamarin.Forms.Forms.ScreenSize.Width;
-            var info = new SKImageInfo((int)width, (int)height);
+            double density = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo.Density;
+            var info = new SKImageInfo((int)(width * density), (int)(height * density));
             using (SKSurface surface = SKSurface.Create(info))
             {
                 if (surface != null)

@@ -235,12 +235,12 @@ namespace Sysanix.Tests
             user.namefirst = "Grace";
             user.iscardonfile = true;
             user.paymentmethod = "pm_status";
-            AppRun.server.Rfids.Add(new SysanixApi.Rfid { user = user, id = "status-rfid", rawrfid = "1234567890", itemStatus = "ENABLED" });
+            AppRun.server.Rfids.Add(new SysanixApi.Rfid { user = user, id = "status-rfid", rawrfid = "0987654321", itemStatus = "ENABLED" });
             App.Current.SendResume();
             first.Shows<StatusPage>();
             first.Shows<ScanPage>();
             Assert.Equal("Ada", App._sysanixuser.namefirst);
-            Assert.Equal("1234567890", App._rfidlist.Single().rawrfid);
+            Assert.Equal("0987654321", App._rfidlist.Single().rawrfid);
 
             string token = AppRun.server.Tokens.First(t => t.Value == user).Key;
             HttpRequestMessage start = new HttpRequestMessage(HttpMethod.Post, AppRun.server.Url + "/api/chargestart/SX-0070");

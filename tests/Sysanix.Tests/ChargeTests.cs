@@ -1,0 +1,188 @@
+using System;
+using System.IO;
+using System.Linq;
+using SkiaSharp;
+using Sysanix.Controls;
+using Sysanix.Views;
+using SysanixApi;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Sysanix.Tests
+{
+    public class ChargeTests
+    {
+        // a user with a card on file on the server logs in and waits on the scan page
+        static AppRun CardUser(string email)
+        {
+            AppRun.NewUser(email);
+            User user = AppRun.server.Users.Find(u => u.email == email);
+            AppRun.server.PaymentMethods.Add(user.paymentmethod = "pm_" + user.id);
+            user.iscardonfile = true;
+            AppRun run = new AppRun();
+            run.Shows<LoginPage>();
+            run.Type("email", email);
+            run.Type("upassword", "secret1");
+            run.Click("LOG IN");
+            run.Shows<ScanPage>();
+            return run;
+        }
+
+        static void EnterCode(AppRun run, string code)
+        {
+            Sysanix.Host.Phone.AnswerPrompt = prompt => code;
+            run.Click("ENTER CODE");
+            run.Shows<ScanComplete>();
+        }
+
+        static void Charging(AppRun run)
+        {
+            run.Shows<ChargePage>();
+            run.Until(() => run.Find<Label>("updatedisplay").Text.StartsWith("CHARGING "));
+        }
+
+        // job 11: the charge starts on the server, Report an Issue sends a message, the 30-second update shows
+        // the server's figures and fills the ring, the stop button stops it on the server
+        [Fact]
+        public void ChargeShowsProgressAndStopButtonStopsIt()
+        {
+            AppRun run = CardUser("charge@example.com");
+            EnterCode(run, "70");
+            Charging(run);
+            Assert.Equal("100 Main Street, Level 2\nID: 70\n$0.25/kWh", run.Find<Label>("displayaddress").Text);
+            Charge charge = AppRun.server.Charges.Last();
+            Assert.Equal(("charge@example.com", "SX-0070", null), (charge.user.email, charge.station.sSerialNo, charge.end));
+
+            run.Tap(run.Find<Label>("contacttrigger"));
+            run.Shows<ContactModal>();
+            run.Type("contactsubject", "Cable");
+            run.Type("contactmessage", "The cable is short.");
+            run.Click("SUBMIT");
+            Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
+            run.Shows<ChargePage>();
+            Assert.Contains("charge@example.com: Cable: The cable is short.", AppRun.server.Messages);
+
+            charge.start = charge.start.AddHours(-5);   // five hours in: 36 kWh
+            ActivityRing ring = run.Find<ActivityRing>("chargering");
+            int green = 0;
+            ring.PaintSurface += (sender, e) =>
+            {
+                using SKBitmap bitmap = SKBitmap.FromImage(e.Surface.Snapshot());
+                green = bitmap.Pixels.Count(p => p == new SKColor(0x00, 0xE0, 0xBE));
+            };
+            run.Until(() => run.Find<Label>("kwh").Text != "--", 35);
+            Assert.Equal("36.1 kWh", run.Find<Label>("kwh").Text);
+            Assert.Equal("5:00", run.Find<Label>("duration").Text);
+            Assert.Matches(@"^\$9\.0\d$", run.Find<Label>("amount").Text);
+            run.Until(() => ring.GaugeValue == 35, 5);
+            Assert.True(green > 10000, "green pixels: " + green);   // a 91° arc of the ring, 25 px wide
+
+            run.Tap(run.Find<Image>("chargebutton"));
+            run.Shows<ScanPage>();
+            Assert.NotNull(charge.end);
+            Transaction transaction = AppRun.server.Transactions.First(t => t.user == charge.user);
+            Assert.True(transaction.tkWh >= 36, "kWh: " + transaction.tkWh);
+            Assert.Single(run.alerts);
+        }
+
+        // job 11: the server ends the charge (a notification, back to scan); a start the server refuses
+        [Fact]
+        public void ServerEndingOrRefusingTheChargeReturnsToScan()
+        {
+            AppRun run = CardUser("chargeend@example.com");
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            EnterCode(run, "70");
+            Charging(run);
+            AppRun.server.Charges.Last().start = DateTime.UtcNow.AddMinutes(-30);   // half an hour in: a charge that completed
+            AppRun.server.EndCharge("SX-0070", "Complete");
+            run.Until(() => output.ToString().Contains("Notification: Charge Complete: Your charge finished at "), 35);
+            Console.SetOut(console);
+            run.Shows<ScanPage>();
+
+            AppRun.server.Users.Find(u => u.email == "chargeend@example.com").iscardonfile = false;
+            EnterCode(run, "70");
+            Assert.Equal("Unable to start charge. Please try again.", run.Alert());
+            run.Shows<ScanPage>();
+            Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "chargeend@example.com" && c.end == null);
+        }
+
+        // job 12: a code entered offline; the background checks find the station when the connection is back
+        [Fact]
+        public void CodeEnteredOfflineStartsTheChargeWhenConnected()
+        {
+            AppRun run = CardUser("offlinecode@example.com");
+            AppRun.Network(false);
+            EnterCode(run, "70");
+            Assert.EndsWith("Your charge will start when Internet is available.", run.Find<Label>("spinnerlabel").Text);
+            run.Settle(6);
+            Assert.IsType<ScanComplete>(run.page);
+            AppRun.Network(true);
+            Charging(run);
+            Assert.Contains(AppRun.server.Charges, c => c.user.email == "offlinecode@example.com" && c.station.sQRCode == "70" && c.end == null);
+            AppRun.server.EndCharge("SX-0070", "Complete");
+        }
+
+        // job 12: offline codes of a station not available (back to scan) and of one requiring a subscription
+        [Fact]
+        public void CodeEnteredOfflineForUnavailableOrSubscriptionStation()
+        {
+            AppRun run = CardUser("offline2@example.com");
+            AppRun.Network(false);
+            EnterCode(run, "72");
+            AppRun.Network(true);
+            run.Shows<ScanPage>(10);
+
+            AppRun.Network(false);
+            EnterCode(run, "73");
+            AppRun.Network(true);
+            run.Shows<SubscriptionModal>(10);
+            Assert.Empty(run.alerts);
+            Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "offline2@example.com");
+        }
+
+        // job 13: RECENT CHARGERS lists the stations the user charged at; BACK TO CODE returns
+        [Fact]
+        public void RecentChargersListsStations()
+        {
+            AppRun run = CardUser("recent@example.com");
+            User user = AppRun.server.Users.Find(u => u.email == "recent@example.com");
+            AppRun.server.Transactions.Add(new Transaction { user = user, station = AppRun.server.Stations[3], connect = DateTime.UtcNow.AddHours(-3), disconnect = DateTime.UtcNow.AddHours(-2) });
+            AppRun.server.Transactions.Add(new Transaction { user = user, station = AppRun.server.Stations[0], connect = DateTime.UtcNow.AddDays(-3), disconnect = DateTime.UtcNow.AddDays(-3) });
+            run.Click("RECENT CHARGERS");
+            run.Shows<RecentChargers>();
+            CollectionView stations = run.Find<CollectionView>("stations");
+            run.Until(() => stations.ItemsSource != null);
+            Assert.Equal(new[] { "400 Lake Shore Drive, Garage B", "Chicago, IL", "ID: 73", "100 Main Street, Level 2", "Springfield, IL", "ID: 70" },
+                stations.ItemViews.SelectMany(v => v.Descendants()).OfType<Label>().Select(l => l.Text));
+            run.Click("BACK TO CODE");
+            run.Shows<ScanPage>();
+        }
+
+        // job 13: the server answers an error
+        [Fact]
+        public void RecentChargersServerError()
+        {
+            AppRun run = CardUser("recenterror@example.com");
+            Environment.SetEnvironmentVariable("SYSANIX_API_URL", AppRun.server.Url + "/broken/");
+            run.Click("RECENT CHARGERS");
+            run.Shows<RecentChargers>();
+            run.Until(() => run.Find<Label>("stationerror").IsVisible);
+            Environment.SetEnvironmentVariable("SYSANIX_API_URL", AppRun.server.Url + "/api/");
+            Assert.Equal("Sorry, recent chargers not available.", run.Find<Label>("stationerror").Text);
+            Assert.Empty(run.alerts);
+        }
+
+        // job 14: "Don't See a QR Code?" opens the help window, CLOSE closes it
+        [Fact]
+        public void ScanHelpOpensAndCloses()
+        {
+            AppRun run = AppRun.LoggedIn("scanhelp@example.com");
+            run.Tap(run.page.Descendants().OfType<Label>().First(l => l.Text == "Don't See a QR Code?"));
+            run.Shows<ScanHelpModal>();
+            run.Click("CLOSE");
+            run.Shows<ScanPage>();
+        }
+    }
+}
