@@ -10,14 +10,10 @@ namespace Sysanix.Tests
 {
     public class AccountTests
     {
-        static SysanixApi.User ServerUser(string email) => AppRun.server.Users.Find(u => u.email == email);
-
         static void ForgetTokens(string email)
         {
             foreach (string token in AppRun.server.Tokens.Where(t => t.Value.email == email).Select(t => t.Key).ToList()) AppRun.server.Tokens.Remove(token);
         }
-
-        static void TapLink(AppRun run, string text) => run.Tap(run.page.Descendants().OfType<Label>().First(l => l.Text == text));
 
         static void TapSpan(AppRun run, string text)
         {
@@ -37,15 +33,6 @@ namespace Sysanix.Tests
             run.Find<Picker>("statepicker").SelectedItem = "IL";
             run.Type("uzip", "62701");
             run.Type("uphone", "5551234567");
-        }
-
-        // presses the named button and returns the alert it brings (some come before the press returns)
-        static string Press(AppRun run, string button)
-        {
-            int count = run.alerts.Count;
-            run.Find<Button>(button).SendClicked();
-            run.Until(() => run.alerts.Count > count);
-            return run.alerts.Last();
         }
 
         static void TypeLogin(AppRun run, string email, string password)
@@ -72,7 +59,7 @@ namespace Sysanix.Tests
         {
             AppRun run = new AppRun();
             run.Shows<LoginPage>();
-            TapLink(run, "Sign Up");
+            run.Tap(run.Label("Sign Up"));
             run.Shows<SignupPage>();
 
             TextWriter console = Console.Out;
@@ -86,10 +73,10 @@ namespace Sysanix.Tests
 
             FillSignup(run, "Signup@Example.com", "secret1");
             run.Find<CheckBox>("agreement").IsChecked = true;
-            Assert.Equal("Congratulations! Use your new username and password to log in.", Press(run, "signupbutton"));
+            Assert.Equal("Congratulations! Use your new username and password to log in.", run.Press("signupbutton"));
             run.Shows<LoginPage>();
-            Assert.Equal("Ada", ServerUser("signup@example.com").namefirst);
-            Assert.Equal("IL", ServerUser("signup@example.com").state);
+            Assert.Equal("Ada", AppRun.ServerUser("signup@example.com").namefirst);
+            Assert.Equal("IL", AppRun.ServerUser("signup@example.com").state);
         }
 
         // job 2 mistakes: a missing field, no agreement, passwords that differ, an email already used
@@ -99,20 +86,20 @@ namespace Sysanix.Tests
             AppRun.NewUser("taken@example.com");
             AppRun run = new AppRun();
             run.Shows<LoginPage>();
-            TapLink(run, "Sign Up");
+            run.Tap(run.Label("Sign Up"));
             run.Shows<SignupPage>();
 
             FillSignup(run, "taken@example.com", "secret2");
             run.Type("ucity", "");
             run.Find<CheckBox>("agreement").IsChecked = true;
-            Assert.Equal("All fields are required", Press(run, "signupbutton"));
+            Assert.Equal("All fields are required", run.Press("signupbutton"));
             run.Type("ucity", "Springfield");
             run.Find<CheckBox>("agreement").IsChecked = false;
-            Assert.Equal("All fields are required", Press(run, "signupbutton"));
+            Assert.Equal("All fields are required", run.Press("signupbutton"));
             run.Find<CheckBox>("agreement").IsChecked = true;
-            Assert.Equal("Passwords must match", Press(run, "signupbutton"));
+            Assert.Equal("Passwords must match", run.Press("signupbutton"));
             run.Type("upassword2", "secret1");
-            Assert.Equal("Oops! Signup failed. Please try again.", Press(run, "signupbutton"));
+            Assert.Equal("Oops! Signup failed. Please try again.", run.Press("signupbutton"));
             Assert.IsType<SignupPage>(run.page);
             Assert.Single(AppRun.server.Users, u => u.email == "taken@example.com");
         }
@@ -142,9 +129,9 @@ namespace Sysanix.Tests
             AppRun run = new AppRun();
             run.Shows<LoginPage>();
             TypeLogin(run, "wrongpw@example.com", "secret9");
-            Assert.Equal("Oops! Login failed. Please try again.", Press(run, "loginbutton"));
+            Assert.Equal("Oops! Login failed. Please try again.", run.Press("loginbutton"));
             TypeLogin(run, "wrongpw@example.com", "");
-            Assert.Equal("All fields are required", Press(run, "loginbutton"));
+            Assert.Equal("All fields are required", run.Press("loginbutton"));
             run.Settle(0.5);
             Assert.IsType<LoginPage>(run.page);
             Assert.DoesNotContain(AppRun.server.Tokens.Values, u => u.email == "wrongpw@example.com");
@@ -170,7 +157,7 @@ namespace Sysanix.Tests
         {
             AppRun first = AppRun.LoggedIn("expired@example.com");
             ForgetTokens("expired@example.com");
-            ServerUser("expired@example.com").password = "changed1";
+            AppRun.ServerUser("expired@example.com").password = "changed1";
 
             AppRun second = new AppRun(first.devicedir);
             second.Shows<LoginPage>();
@@ -187,18 +174,18 @@ namespace Sysanix.Tests
             AppRun.NewUser("lost@example.com");
             AppRun run = new AppRun();
             run.Shows<LoginPage>();
-            TapLink(run, "Lost Password?");
+            run.Tap(run.Label("Lost Password?"));
             run.Shows<LostPassword>();
             run.Type("email", "Lost@Example.com");
-            Assert.Equal("Success! Please check your email for instructions.", Press(run, "sendbutton"));
+            Assert.Equal("Success! Please check your email for instructions.", run.Press("sendbutton"));
             run.Shows<LoginPage>();
 
-            TapLink(run, "Lost Password?");
+            run.Tap(run.Label("Lost Password?"));
             run.Shows<LostPassword>();
-            run.Type("token", ServerUser("lost@example.com").resettoken);
+            run.Type("token", AppRun.ServerUser("lost@example.com").resettoken);
             run.Type("upassword", "newsecret");
             run.Type("upassword2", "newsecret");
-            Assert.Equal("Success! Tap OK to log in.", Press(run, "resetbutton"));
+            Assert.Equal("Success! Tap OK to log in.", run.Press("resetbutton"));
             run.Shows<LoginPage>();
             TypeLogin(run, "lost@example.com", "newsecret");
             run.Click("LOG IN");
@@ -212,18 +199,18 @@ namespace Sysanix.Tests
             AppRun.NewUser("lost2@example.com");
             AppRun run = new AppRun();
             run.Shows<LoginPage>();
-            TapLink(run, "Lost Password?");
+            run.Tap(run.Label("Lost Password?"));
             run.Shows<LostPassword>();
-            Assert.Equal("Enter your email address", Press(run, "sendbutton"));
+            Assert.Equal("Enter your email address", run.Press("sendbutton"));
             run.Type("upassword", "newsecret");
-            Assert.Equal("All fields are required", Press(run, "resetbutton"));
+            Assert.Equal("All fields are required", run.Press("resetbutton"));
             run.Type("token", "000000");
             run.Type("upassword2", "other");
-            Assert.Equal("Passwords must match", Press(run, "resetbutton"));
+            Assert.Equal("Passwords must match", run.Press("resetbutton"));
             run.Type("upassword2", "newsecret");
-            Assert.Equal("Oops! Please try again.", Press(run, "resetbutton"));
+            Assert.Equal("Oops! Please try again.", run.Press("resetbutton"));
             Assert.IsType<LostPassword>(run.page);
-            Assert.Equal("secret1", ServerUser("lost2@example.com").password);
+            Assert.Equal("secret1", AppRun.ServerUser("lost2@example.com").password);
         }
 
         // job 6: the status check refreshes the RFIDs (the user only after an hour) and resumes a charge in progress
@@ -231,7 +218,7 @@ namespace Sysanix.Tests
         public void StatusCheckRefreshesAndResumesCharge()
         {
             AppRun first = AppRun.LoggedIn("status@example.com");
-            SysanixApi.User user = ServerUser("status@example.com");
+            SysanixApi.User user = AppRun.ServerUser("status@example.com");
             user.namefirst = "Grace";
             user.iscardonfile = true;
             user.paymentmethod = "pm_status";

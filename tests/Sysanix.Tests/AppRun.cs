@@ -23,6 +23,7 @@ namespace Sysanix.Tests
         public readonly List<string> alerts = new List<string>();
         public bool answer;     // the answer to a two-button alert: false is the closing button
         public Page page;       // the page the phone shows
+        int read;               // the alerts the test has read
         public readonly string devicedir;
 
         // a new start of the app, on a new phone unless devicedir names the old one's storage
@@ -67,11 +68,11 @@ namespace Sysanix.Tests
             return (T)page;
         }
 
+        // the next alert the test has not read (some come before the click that brings them returns)
         public string Alert(int seconds = 15)
         {
-            int count = alerts.Count;
-            Until(() => alerts.Count > count, seconds);
-            return alerts.Last();
+            Until(() => alerts.Count > read, seconds);
+            return alerts[read++];
         }
 
         public void Settle(double seconds) => Forms.Run(null, TimeSpan.FromSeconds(seconds));
@@ -82,6 +83,21 @@ namespace Sysanix.Tests
 
         public void Click(string text) => page.Descendants().OfType<Button>().First(b => b.Text == text && b.IsVisible).SendClicked();
 
+        // clicks the button of that name and returns the alert it brings
+        public string Press(string name)
+        {
+            Find<Button>(name).SendClicked();
+            return Alert();
+        }
+
+        public Label Label(string text) => page.Descendants().OfType<Label>().First(l => l.Text == text);
+
+        public void EnterCode(string code)
+        {
+            Sysanix.Host.Phone.AnswerPrompt = prompt => code;
+            Click("ENTER CODE");
+        }
+
         public void Tap(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(view);
 
         public static void NewUser(string email, string password = "secret1")
@@ -91,15 +107,31 @@ namespace Sysanix.Tests
             Assert.True(response.IsSuccessStatusCode);
         }
 
-        // a user who has signed up and logs in on the login page, then waits on the scan page
-        public static AppRun LoggedIn(string email, string password = "secret1")
+        public static User ServerUser(string email) => server.Users.Find(u => u.email == email);
+
+        // a card on file, made by the server's Stripe stand-in
+        public static void CardOnFile(User user)
         {
-            NewUser(email, password);
+            server.PaymentMethods.Add(user.paymentmethod = "pm_" + user.id);
+            user.iscardonfile = true;
+        }
+
+        // a user who has signed up, is set up on the server, and logs in on the login page
+        public static AppRun LogIn(string email, Action<User> setup = null)
+        {
+            NewUser(email);
+            setup?.Invoke(ServerUser(email));
             AppRun run = new AppRun();
             run.Shows<Sysanix.Views.LoginPage>();
             run.Type("email", email);
-            run.Type("upassword", password);
+            run.Type("upassword", "secret1");
             run.Click("LOG IN");
+            return run;
+        }
+
+        public static AppRun LoggedIn(string email, Action<User> setup = null)
+        {
+            AppRun run = LogIn(email, setup);
             run.Shows<Sysanix.Views.ScanPage>();
             return run;
         }

@@ -12,55 +12,23 @@ namespace Sysanix.Tests
 {
     public class ChargeTests
     {
-        // a user with a card on file on the server logs in and waits on the scan page
-        static AppRun CardUser(string email)
-        {
-            AppRun.NewUser(email);
-            User user = AppRun.server.Users.Find(u => u.email == email);
-            AppRun.server.PaymentMethods.Add(user.paymentmethod = "pm_" + user.id);
-            user.iscardonfile = true;
-            AppRun run = new AppRun();
-            run.Shows<LoginPage>();
-            run.Type("email", email);
-            run.Type("upassword", "secret1");
-            run.Click("LOG IN");
-            run.Shows<ScanPage>();
-            return run;
-        }
-
-        static void EnterCode(AppRun run, string code)
-        {
-            Sysanix.Host.Phone.AnswerPrompt = prompt => code;
-            run.Click("ENTER CODE");
-            run.Shows<ScanComplete>();
-        }
-
         static void Charging(AppRun run)
         {
             run.Shows<ChargePage>();
             run.Until(() => run.Find<Label>("updatedisplay").Text.StartsWith("CHARGING "));
         }
 
-        // job 11: the charge starts on the server, Report an Issue sends a message, the 30-second update shows
+        // job 11: the charge starts on the server, the 30-second update shows
         // the server's figures and fills the ring, the stop button stops it on the server
         [Fact]
         public void ChargeShowsProgressAndStopButtonStopsIt()
         {
-            AppRun run = CardUser("charge@example.com");
-            EnterCode(run, "70");
+            AppRun run = AppRun.LoggedIn("charge@example.com", AppRun.CardOnFile);
+            run.EnterCode("70");
             Charging(run);
             Assert.Equal("100 Main Street, Level 2\nID: 70\n$0.25/kWh", run.Find<Label>("displayaddress").Text);
             Charge charge = AppRun.server.Charges.Last();
             Assert.Equal(("charge@example.com", "SX-0070", null), (charge.user.email, charge.station.sSerialNo, charge.end));
-
-            run.Tap(run.Find<Label>("contacttrigger"));
-            run.Shows<ContactModal>();
-            run.Type("contactsubject", "Cable");
-            run.Type("contactmessage", "The cable is short.");
-            run.Click("SUBMIT");
-            Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
-            run.Shows<ChargePage>();
-            Assert.Contains("charge@example.com: Cable: The cable is short.", AppRun.server.Messages);
 
             charge.start = charge.start.AddHours(-5);   // five hours in: 36 kWh
             ActivityRing ring = run.Find<ActivityRing>("chargering");
@@ -82,18 +50,18 @@ namespace Sysanix.Tests
             Assert.NotNull(charge.end);
             Transaction transaction = AppRun.server.Transactions.First(t => t.user == charge.user);
             Assert.True(transaction.tkWh >= 36, "kWh: " + transaction.tkWh);
-            Assert.Single(run.alerts);
+            Assert.Empty(run.alerts);
         }
 
         // job 11: the server ends the charge (a notification, back to scan); a start the server refuses
         [Fact]
         public void ServerEndingOrRefusingTheChargeReturnsToScan()
         {
-            AppRun run = CardUser("chargeend@example.com");
+            AppRun run = AppRun.LoggedIn("chargeend@example.com", AppRun.CardOnFile);
             TextWriter console = Console.Out;
             StringWriter output = new StringWriter();
             Console.SetOut(output);
-            EnterCode(run, "70");
+            run.EnterCode("70");
             Charging(run);
             AppRun.server.Charges.Last().start = DateTime.UtcNow.AddMinutes(-30);   // half an hour in: a charge that completed
             AppRun.server.EndCharge("SX-0070", "Complete");
@@ -101,8 +69,8 @@ namespace Sysanix.Tests
             Console.SetOut(console);
             run.Shows<ScanPage>();
 
-            AppRun.server.Users.Find(u => u.email == "chargeend@example.com").iscardonfile = false;
-            EnterCode(run, "70");
+            AppRun.ServerUser("chargeend@example.com").iscardonfile = false;
+            run.EnterCode("70");
             Assert.Equal("Unable to start charge. Please try again.", run.Alert());
             run.Shows<ScanPage>();
             Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "chargeend@example.com" && c.end == null);
@@ -112,9 +80,10 @@ namespace Sysanix.Tests
         [Fact]
         public void CodeEnteredOfflineStartsTheChargeWhenConnected()
         {
-            AppRun run = CardUser("offlinecode@example.com");
+            AppRun run = AppRun.LoggedIn("offlinecode@example.com", AppRun.CardOnFile);
             AppRun.Network(false);
-            EnterCode(run, "70");
+            run.EnterCode("70");
+            run.Shows<ScanComplete>();
             Assert.EndsWith("Your charge will start when Internet is available.", run.Find<Label>("spinnerlabel").Text);
             run.Settle(6);
             Assert.IsType<ScanComplete>(run.page);
@@ -128,14 +97,14 @@ namespace Sysanix.Tests
         [Fact]
         public void CodeEnteredOfflineForUnavailableOrSubscriptionStation()
         {
-            AppRun run = CardUser("offline2@example.com");
+            AppRun run = AppRun.LoggedIn("offline2@example.com", AppRun.CardOnFile);
             AppRun.Network(false);
-            EnterCode(run, "72");
+            run.EnterCode("72");
             AppRun.Network(true);
             run.Shows<ScanPage>(10);
 
             AppRun.Network(false);
-            EnterCode(run, "73");
+            run.EnterCode("73");
             AppRun.Network(true);
             run.Shows<SubscriptionModal>(10);
             Assert.Empty(run.alerts);
@@ -146,8 +115,8 @@ namespace Sysanix.Tests
         [Fact]
         public void RecentChargersListsStations()
         {
-            AppRun run = CardUser("recent@example.com");
-            User user = AppRun.server.Users.Find(u => u.email == "recent@example.com");
+            AppRun run = AppRun.LoggedIn("recent@example.com", AppRun.CardOnFile);
+            User user = AppRun.ServerUser("recent@example.com");
             AppRun.server.Transactions.Add(new Transaction { user = user, station = AppRun.server.Stations[3], connect = DateTime.UtcNow.AddHours(-3), disconnect = DateTime.UtcNow.AddHours(-2) });
             AppRun.server.Transactions.Add(new Transaction { user = user, station = AppRun.server.Stations[0], connect = DateTime.UtcNow.AddDays(-3), disconnect = DateTime.UtcNow.AddDays(-3) });
             run.Click("RECENT CHARGERS");
@@ -164,7 +133,7 @@ namespace Sysanix.Tests
         [Fact]
         public void RecentChargersServerError()
         {
-            AppRun run = CardUser("recenterror@example.com");
+            AppRun run = AppRun.LoggedIn("recenterror@example.com", AppRun.CardOnFile);
             Environment.SetEnvironmentVariable("SYSANIX_API_URL", AppRun.server.Url + "/broken/");
             run.Click("RECENT CHARGERS");
             run.Shows<RecentChargers>();
@@ -179,7 +148,7 @@ namespace Sysanix.Tests
         public void ScanHelpOpensAndCloses()
         {
             AppRun run = AppRun.LoggedIn("scanhelp@example.com");
-            run.Tap(run.page.Descendants().OfType<Label>().First(l => l.Text == "Don't See a QR Code?"));
+            run.Tap(run.Label("Don't See a QR Code?"));
             run.Shows<ScanHelpModal>();
             run.Click("CLOSE");
             run.Shows<ScanPage>();

@@ -12,19 +12,6 @@ namespace Sysanix.Tests
     {
         static SysanixServer server => AppRun.server;
 
-        // a user set up on the server before logging in on the login page
-        static AppRun Login(string email, Action<User> setup)
-        {
-            AppRun.NewUser(email);
-            setup(server.Users.Find(u => u.email == email));
-            AppRun run = new AppRun();
-            run.Shows<LoginPage>();
-            run.Type("email", email);
-            run.Type("upassword", "secret1");
-            run.Click("LOG IN");
-            return run;
-        }
-
         static void Charged(User user, int daysago, double kwh, double amount)
         {
             DateTime end = DateTime.UtcNow.AddDays(-daysago);
@@ -38,26 +25,15 @@ namespace Sysanix.Tests
             else ((Frame)nav.FindByName(button)).Descendants().OfType<ImageButton>().First().SendClicked();
         }
 
-        // clicks the button and waits for the alert (which may come before the click returns)
-        static void Says(AppRun run, string button, string message)
-        {
-            int count = run.alerts.Count;
-            run.Click(button);
-            run.Until(() => run.alerts.Skip(count).Contains(message));
-        }
-
         static string Text(AppRun run, string name) => run.Find<Label>(name).Text;
 
         static string[] Totals(AppRun run) => run.Find<FlexLayout>("chargesummarydetails").Descendants().OfType<Label>().Where((l, i) => i % 2 == 0).Select(l => l.Text).ToArray();
-
-        static Label Link(AppRun run, string text) => run.page.Descendants().OfType<Label>().First(l => l.Text == text);
 
         // job 15: the history tab shows the 30 days' totals and the transactions; tapping one shows its detail; offline: the alert
         [Fact]
         public void HistoryShowsSummaryTransactionsAndDetail()
         {
-            AppRun run = Login("history@example.com", u => { Charged(u, 2, 12.34, 3.09); Charged(u, 40, 20, 5); });
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("history@example.com", u => { Charged(u, 2, 12.34, 3.09); Charged(u, 40, 20, 5); });
             Nav(run, "history");
             run.Shows<ChargingActivity>();
             CollectionView list = run.Find<CollectionView>("history");
@@ -80,19 +56,18 @@ namespace Sysanix.Tests
         [Fact]
         public void ProfileShowsUserLatestChargeTotalsAndBalance()
         {
-            AppRun run = Login("profile@example.com", u => { u.iscardonfile = true; u.balance = 1234; Charged(u, 2, 10, 2.5); Charged(u, 100, 20, 5); Charged(u, 400, 40, 10); });
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("profile@example.com", u => { u.iscardonfile = true; u.balance = 1234; Charged(u, 2, 10, 2.5); Charged(u, 100, 20, 5); Charged(u, 400, 40, 10); });
             Nav(run, "profile");
             run.Shows<ProfilePage>();
             run.Until(() => run.Find<View>("chargesummarydetails").IsVisible && Text(run, "balanceamount") != "");
             Assert.Equal(new[] { "Ada Volt", "profile@example.com", "$12.34" }, new[] { Text(run, "username"), Text(run, "useremail"), Text(run, "balanceamount") });
             Assert.Equal(new[] { "1:30", "10 kWh", "$2.50" }, new[] { Text(run, "latestduration"), Text(run, "latestkwh"), Text(run, "latestamount") });
             Assert.Equal(new[] { "70 kWh", "4 hrs", "$17.50" }, Totals(run));
-            run.Tap(Link(run, "MONTH"));
+            run.Tap(run.Label("MONTH"));
             Assert.Equal(new[] { "10 kWh", "1 hrs", "$2.50" }, Totals(run));
-            run.Tap(Link(run, "YEAR"));
+            run.Tap(run.Label("YEAR"));
             Assert.Equal(new[] { "30 kWh", "3 hrs", "$7.50" }, Totals(run));
-            run.Tap(Link(run, "TOTAL"));
+            run.Tap(run.Label("TOTAL"));
             Assert.Equal("70 kWh", Totals(run)[0]);
         }
 
@@ -100,15 +75,16 @@ namespace Sysanix.Tests
         [Fact]
         public void AddFundsNeedsPaidBilling()
         {
-            AppRun run = Login("funds@example.com", u => u.iscardonfile = true);
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("funds@example.com", u => u.iscardonfile = true);
             Nav(run, "profile");
             run.Shows<ProfilePage>();
             run.Until(() => Text(run, "balanceamount") == "$0.00");
-            Says(run, "ADD $10", "Oops! Request failed. Please try again.");
+            run.Click("ADD $10");
+            Assert.Equal("Oops! Request failed. Please try again.", run.Alert());
             server.Billing.Paid = true;
-            Says(run, "ADD $25", "Your Sysanix account has been updated.");
-            Assert.Equal(2500, server.Users.Find(u => u.email == "funds@example.com").balance);
+            run.Click("ADD $25");
+            Assert.Equal("Your Sysanix account has been updated.", run.Alert());
+            Assert.Equal(2500, AppRun.ServerUser("funds@example.com").balance);
             Nav(run, "history");
             run.Shows<ChargingActivity>();
             Nav(run, "profile");
@@ -120,57 +96,68 @@ namespace Sysanix.Tests
         [Fact]
         public void ProfileAndPasswordWindows()
         {
-            AppRun run = Login("window@example.com", u => { });
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("window@example.com");
             Nav(run, "profile");
             run.Shows<ProfilePage>();
             run.Click("UPDATE PROFILE");
             run.Shows<ProfileModal>();
             run.Type("unamefirst", "");
-            Says(run, "UPDATE", "All fields are required");
+            run.Click("UPDATE");
+            Assert.Equal("All fields are required", run.Alert());
             run.Type("unamefirst", "Grace");
-            Says(run, "UPDATE", "Your profile has been updated.");
+            run.Click("UPDATE");
+            Assert.Equal("Your profile has been updated.", run.Alert());
             run.Shows<ProfilePage>();
             run.Until(() => Text(run, "username") == "Grace Volt");
-            Assert.Equal("Grace", server.Users.Find(u => u.email == "window@example.com").namefirst);
+            Assert.Equal("Grace", AppRun.ServerUser("window@example.com").namefirst);
 
             run.Click("CHANGE PASSWORD");
             run.Shows<PasswordModal>();
-            Says(run, "UPDATE", "All fields are required");
+            run.Click("UPDATE");
+            Assert.Equal("All fields are required", run.Alert());
             run.Type("oldpassword", "wrong1");
             run.Type("upassword", "newpass1");
             run.Type("upassword2", "newpass2");
-            Says(run, "UPDATE", "Passwords must match");
+            run.Click("UPDATE");
+            Assert.Equal("Passwords must match", run.Alert());
             run.Type("upassword2", "newpass1");
-            Says(run, "UPDATE", "Oops! Update failed. Please try again.");
+            run.Click("UPDATE");
+            Assert.Equal("Oops! Update failed. Please try again.", run.Alert());
             run.Type("oldpassword", "secret1");
-            Says(run, "UPDATE", "Your password has been updated.");
+            run.Click("UPDATE");
+            Assert.Equal("Your password has been updated.", run.Alert());
             run.Shows<ProfilePage>();
-            Assert.Equal("newpass1", server.Users.Find(u => u.email == "window@example.com").password);
+            Assert.Equal("newpass1", AppRun.ServerUser("window@example.com").password);
         }
 
         // job 16: CANCEL SUBSCRIPTION (confirmed), RFID tokens added (10 digits only) and deleted (confirmed), LOG OUT
         [Fact]
         public void SubscriptionRfidTokensAndLogout()
         {
-            AppRun run = Login("rfid@example.com", u => u.issubscribed = true);
-            User user = server.Users.Find(u => u.email == "rfid@example.com");
+            AppRun run = AppRun.LogIn("rfid@example.com", u => u.issubscribed = true);
+            User user = AppRun.ServerUser("rfid@example.com");
             run.Shows<ScanPage>();
             Nav(run, "profile");
             run.Shows<ProfilePage>();
             run.answer = true;
-            Says(run, "CANCEL SUBSCRIPTION", "Your subscription has been canceled.");
+            run.Click("CANCEL SUBSCRIPTION");
+            Assert.Equal("This will cancel your Sysanix Subscription.", run.Alert());
+            Assert.Equal("Your subscription has been canceled.", run.Alert());
             Assert.False(user.issubscribed);
 
             run.Click("ADD RFID TOKEN");
             run.Shows<RFIDmodal>();
             run.Type("rfidentry", "12345");
-            Says(run, "ADD TOKEN", "Token numbers are 10 digits long");
+            run.Click("ADD TOKEN");
+            Assert.Equal("Token numbers are 10 digits long", run.Alert());
             run.Type("rfidentry", "1234567890");
-            Says(run, "ADD TOKEN", "Your RFID token has been added.");
+            run.Click("ADD TOKEN");
+            Assert.Equal("Your RFID token has been added.", run.Alert());
             run.Shows<ProfilePage>();
             run.Until(() => run.Find<StackLayout>("rfidtokens").Descendants().OfType<Label>().Any(l => l.Text == "1234567890"));
-            Says(run, "X", "Token 1234567890 has been deleted.");
+            run.Click("X");
+            Assert.Equal("This will delete Token 1234567890.", run.Alert());
+            Assert.Equal("Token 1234567890 has been deleted.", run.Alert());
             Assert.Equal("DISABLED", server.Rfids.Single(r => r.user == user).itemStatus);
             Assert.Empty(run.Find<StackLayout>("rfidtokens").Children);
 
@@ -184,11 +171,10 @@ namespace Sysanix.Tests
         [Fact]
         public void HelpCategoriesAndContactForm()
         {
-            AppRun run = Login("help@example.com", u => { });
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("help@example.com");
             Nav(run, "profile");
             run.Shows<ProfilePage>();
-            run.Tap(Link(run, "Help"));
+            run.Tap(run.Label("Help"));
             HelpPage help = run.Shows<HelpPage>();
             CollectionView categories = run.Find<CollectionView>("catlist");
             Assert.Equal(new[] { "General Questions", "How To Charge" }, categories.ItemViews.Take(2).Select(v => v.Descendants().OfType<Label>().First().Text));
@@ -200,10 +186,12 @@ namespace Sysanix.Tests
 
             category.Navigation.PopAsync();
             run.Shows<HelpPage>();
-            Says(run, "SUBMIT", "All fields are required");
+            run.Click("SUBMIT");
+            Assert.Equal("All fields are required", run.Alert());
             run.Type("contactsubject", "Billing");
             run.Type("contactmessage", "Two charges");
-            Says(run, "SUBMIT", "Your message has been sent to Sysanix.");
+            run.Click("SUBMIT");
+            Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
             Assert.Contains("help@example.com: Billing: Two charges", server.Messages);
         }
 
@@ -212,16 +200,18 @@ namespace Sysanix.Tests
         public void ReportAnIssueFromChargePage()
         {
             Station station = server.Stations[0];
-            AppRun run = Login("issue@example.com", u => { u.iscardonfile = true; server.Charges.Add(new Charge { user = u, station = station, start = DateTime.UtcNow }); });
+            AppRun run = AppRun.LogIn("issue@example.com", u => { u.iscardonfile = true; server.Charges.Add(new Charge { user = u, station = station, start = DateTime.UtcNow }); });
             try
             {
                 run.Shows<ChargePage>();
-                run.Tap(Link(run, "Report an Issue"));
+                run.Tap(run.Label("Report an Issue"));
                 run.Shows<ContactModal>();
-                Says(run, "SUBMIT", "All fields are required");
+                run.Click("SUBMIT");
+            Assert.Equal("All fields are required", run.Alert());
                 run.Type("contactsubject", "Cable");
                 run.Type("contactmessage", "Loose plug");
-                Says(run, "SUBMIT", "Your message has been sent to Sysanix.");
+                run.Click("SUBMIT");
+            Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
                 run.Shows<ChargePage>();
                 Assert.Contains("issue@example.com: Cable: Loose plug", server.Messages);
             }
@@ -232,8 +222,7 @@ namespace Sysanix.Tests
         [Fact]
         public void NavigationBarSwitchesTabs()
         {
-            AppRun run = Login("nav@example.com", u => u.iscardonfile = true);
-            run.Shows<ScanPage>();
+            AppRun run = AppRun.LoggedIn("nav@example.com", u => u.iscardonfile = true);
             Nav(run, "history");
             run.Shows<ChargingActivity>();
             Nav(run, "profile");
@@ -241,8 +230,7 @@ namespace Sysanix.Tests
             Nav(run, "charge");
             run.Shows<ScanPage>();
 
-            Sysanix.Host.Phone.AnswerPrompt = p => "70";
-            run.Click("ENTER CODE");
+            run.EnterCode("70");
             run.Shows<ScanComplete>();
             try
             {
@@ -250,7 +238,7 @@ namespace Sysanix.Tests
                 run.Until(() => server.Charges.Any(c => c.user.email == "nav@example.com" && c.end == null));
                 Nav(run, "profile");
                 run.Shows<ProfilePage>();
-                run.Tap(Link(run, "Charging History"));
+                run.Tap(run.Label("Charging History"));
                 run.Shows<ChargingActivity>();
                 Nav(run, "charge");
                 run.Shows<ChargePage>();

@@ -11,24 +11,6 @@ namespace Sysanix.Tests
 {
     public class StationTests
     {
-        static User ServerUser(string email) => AppRun.server.Users.Find(u => u.email == email);
-
-        // a user whose card is already on file on the server, logged in and waiting on the scan page
-        static AppRun CardUser(string email)
-        {
-            AppRun.NewUser(email);
-            AppRun.server.PaymentMethods.Add("pm_" + email);
-            ServerUser(email).paymentmethod = "pm_" + email;
-            ServerUser(email).iscardonfile = true;
-            AppRun run = new AppRun();
-            run.Shows<LoginPage>();
-            run.Type("email", email);
-            run.Type("upassword", "secret1");
-            run.Click("LOG IN");
-            run.Shows<ScanPage>();
-            return run;
-        }
-
         static void EnterCard(AppRun run, string number)
         {
             run.Click("ADD CREDIT CARD");
@@ -47,7 +29,7 @@ namespace Sysanix.Tests
         static void ChargeStarted(AppRun run, string email, string serial)
         {
             run.Shows<ChargePage>();
-            run.Until(() => AppRun.server.Charges.Any(c => c.end == null && c.user == ServerUser(email) && c.station.sSerialNo == serial));
+            run.Until(() => AppRun.server.Charges.Any(c => c.end == null && c.user == AppRun.ServerUser(email) && c.station.sSerialNo == serial));
             AppRun.server.EndCharge(serial, "Complete");
         }
 
@@ -79,8 +61,8 @@ namespace Sysanix.Tests
             run.Shows<ScanPage>();
             Assert.True(run.Find<FlexLayout>("buttonrow").IsVisible);
             Assert.False(run.Find<Button>("addcardbutton").IsVisible);
-            Assert.True(ServerUser("card@example.com").iscardonfile);
-            Assert.Contains(ServerUser("card@example.com").paymentmethod, AppRun.server.PaymentMethods);
+            Assert.True(AppRun.ServerUser("card@example.com").iscardonfile);
+            Assert.Contains(AppRun.ServerUser("card@example.com").paymentmethod, AppRun.server.PaymentMethods);
         }
 
         // job 7 mistake: a bad card number gives Stripe's card error and no card on file
@@ -91,16 +73,15 @@ namespace Sysanix.Tests
             EnterCard(run, "4242424242424241");
             Assert.Equal("Your card number is incorrect.", run.Alert());
             Assert.IsType<StripeModal>(run.page);
-            Assert.False(ServerUser("badcard@example.com").iscardonfile);
+            Assert.False(AppRun.ServerUser("badcard@example.com").iscardonfile);
         }
 
         // job 8: ENTER CODE 70 shows the station, then after three seconds the charge page starts the charge
         [Fact]
         public void EnteredCodeShowsStationThenCharge()
         {
-            AppRun run = CardUser("enter@example.com");
-            Sysanix.Host.Phone.AnswerPrompt = p => "70";
-            run.Click("ENTER CODE");
+            AppRun run = AppRun.LoggedIn("enter@example.com", AppRun.CardOnFile);
+            run.EnterCode("70");
             run.Shows<ScanComplete>();
             run.Until(() => run.Find<FlexLayout>("station").IsVisible);
             Assert.Equal(new[] { "100 Main Street, Level 2", "Springfield, IL", "ID: 70" }, StationLabels(run));
@@ -112,22 +93,19 @@ namespace Sysanix.Tests
         [Fact]
         public void EnteredCodeMistakesNotMyCodeAndForceStart()
         {
-            AppRun run = CardUser("entermistakes@example.com");
-            Sysanix.Host.Phone.AnswerPrompt = p => "99";
-            run.Click("ENTER CODE");
+            AppRun run = AppRun.LoggedIn("entermistakes@example.com", AppRun.CardOnFile);
+            run.EnterCode("99");
             Assert.Equal("Station not found. Please try again.(Error 404)", run.Alert());
             run.Shows<ScanPage>();
 
-            Sysanix.Host.Phone.AnswerPrompt = p => "72";
-            run.Click("ENTER CODE");
+            run.EnterCode("72");
             Assert.Equal("That station is not available for charging.", run.Alert());
             run.Shows<ScanPage>();
 
-            Sysanix.Host.Phone.AnswerPrompt = p => "70";
-            run.Click("ENTER CODE");
+            run.EnterCode("70");
             run.Shows<ScanComplete>();
             run.Until(() => run.Find<FlexLayout>("station").IsVisible);
-            run.Tap(run.page.Descendants().OfType<Label>().First(l => l.Text == "Not My Code!"));
+            run.Tap(run.Label("Not My Code!"));
             run.Shows<ScanPage>();
             run.Settle(3.5);
             Assert.IsType<ScanPage>(run.page);
@@ -142,7 +120,7 @@ namespace Sysanix.Tests
         [Fact]
         public void ScannedCodeShowsStationThenCharge()
         {
-            AppRun run = CardUser("scan@example.com");
+            AppRun run = AppRun.LoggedIn("scan@example.com", AppRun.CardOnFile);
             Environment.SetEnvironmentVariable("SYSANIX_CAMERA", QrPicture("70"));
             run.Click("SCAN CODE");
             run.Shows<ScanComplete>();
@@ -155,7 +133,7 @@ namespace Sysanix.Tests
         [Fact]
         public void PictureWithoutCodeDoesNothing()
         {
-            AppRun run = CardUser("noscan@example.com");
+            AppRun run = AppRun.LoggedIn("noscan@example.com", AppRun.CardOnFile);
             string file = Path.Combine(Path.GetTempPath(), "sysanix-blank-" + Guid.NewGuid() + ".png");
             using (SKBitmap bitmap = new SKBitmap(200, 200))
             using (FileStream stream = File.Create(file))
@@ -175,14 +153,13 @@ namespace Sysanix.Tests
         [Fact]
         public void SubscriptionPaidStartsCharge()
         {
-            AppRun run = CardUser("subscribe@example.com");
+            AppRun run = AppRun.LoggedIn("subscribe@example.com", AppRun.CardOnFile);
             AppRun.server.Billing.Paid = true;
-            Sysanix.Host.Phone.AnswerPrompt = p => "73";
-            run.Click("ENTER CODE");
+            run.EnterCode("73");
             run.Shows<SubscriptionModal>();
             run.Click("SUBSCRIBE");
             Assert.Equal("Your Sysanix subscription has started. Your vehicle will now begin charging.", run.Alert());
-            Assert.True(ServerUser("subscribe@example.com").issubscribed);
+            Assert.True(AppRun.ServerUser("subscribe@example.com").issubscribed);
             ChargeStarted(run, "subscribe@example.com", "SX-0073");
         }
 
@@ -190,9 +167,8 @@ namespace Sysanix.Tests
         [Fact]
         public void SubscriptionDeclinedOrCancelledReturnsToScan()
         {
-            AppRun run = CardUser("subdeclined@example.com");
-            Sysanix.Host.Phone.AnswerPrompt = p => "73";
-            run.Click("ENTER CODE");
+            AppRun run = AppRun.LoggedIn("subdeclined@example.com", AppRun.CardOnFile);
+            run.EnterCode("73");
             run.Shows<SubscriptionModal>();
             run.Click("SUBSCRIBE");
             Assert.Equal("We were unable to start your Sysanix subscription.", run.Alert());
@@ -203,8 +179,8 @@ namespace Sysanix.Tests
             run.Click("CANCEL");
             run.Shows<ScanPage>();
             Assert.Single(run.alerts);
-            Assert.False(ServerUser("subdeclined@example.com").issubscribed);
-            Assert.DoesNotContain(AppRun.server.Charges, c => c.user == ServerUser("subdeclined@example.com"));
+            Assert.False(AppRun.ServerUser("subdeclined@example.com").issubscribed);
+            Assert.DoesNotContain(AppRun.server.Charges, c => c.user == AppRun.ServerUser("subdeclined@example.com"));
         }
     }
 }
