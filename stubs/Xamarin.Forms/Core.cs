@@ -1,28 +1,21 @@
 // Stand-in for Xamarin.Forms (not served by the registry here): bindable objects, bindings, elements, main loop, messaging, services, animation.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.Linq;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms.Xaml;
 
 namespace Xamarin.Forms
 {
-    public enum BindingMode { Default, TwoWay, OneWay, OneWayToSource, OneTime }
+    public enum BindingMode { TwoWay, OneWay }
     public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
     public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
 
     public sealed class BindableProperty
     {
-        public string PropertyName { get; private set; }
         public Type ReturnType { get; private set; }
-        public Type DeclaringType { get; private set; }
         public object DefaultValue { get; private set; }
         public BindingMode DefaultBindingMode { get; private set; }
         internal BindingPropertyChangedDelegate changed;
@@ -31,28 +24,20 @@ namespace Xamarin.Forms
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
         {
             if (defaultValue == null && returnType.IsValueType) defaultValue = Activator.CreateInstance(returnType);
-            return new BindableProperty { PropertyName = propertyName, ReturnType = returnType, DeclaringType = declaringType, DefaultValue = defaultValue, DefaultBindingMode = defaultBindingMode, changed = propertyChanged };
+            return new BindableProperty { ReturnType = returnType, DefaultValue = defaultValue, DefaultBindingMode = defaultBindingMode, changed = propertyChanged };
         }
 
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null, BindingPropertyChangedDelegate propertyChanged = null)
-            => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged);
-
-        internal static BindableProperty P<TDecl, T>(string name, object defaultValue = null, BindingMode mode = BindingMode.OneWay, BindingPropertyChangedDelegate changed = null)
-            => Create(name, typeof(T), typeof(TDecl), defaultValue, mode, null, changed);
+        internal static BindableProperty P<T>(string name, object defaultValue = null, BindingMode mode = BindingMode.OneWay, BindingPropertyChangedDelegate changed = null)
+            => Create(name, typeof(T), null, defaultValue, mode, null, changed);
     }
 
-    public abstract class BindableObject : INotifyPropertyChanged
+    public abstract class BindableObject
     {
         readonly Dictionary<BindableProperty, object> values = new Dictionary<BindableProperty, object>();
         readonly Dictionary<BindableProperty, Binding> bindings = new Dictionary<BindableProperty, Binding>();
         readonly HashSet<BindableProperty> styled = new HashSet<BindableProperty>();
-        internal readonly Dictionary<string, object> bag = new Dictionary<string, object>();
         object context;
         bool contextset;
-
-        public event PropertyChangedEventHandler PropertyChanged;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -68,10 +53,9 @@ namespace Xamarin.Forms
             context = value;
             foreach (var b in bindings.Values.ToList()) b.Apply(context);
             OnBindingContextChanged();
-            OnPropertyChanged(nameof(BindingContext));
         }
 
-        protected virtual void OnBindingContextChanged() => BindingContextChanged?.Invoke(this, EventArgs.Empty);
+        protected virtual void OnBindingContextChanged() { }
 
         public object GetValue(BindableProperty property) => values.TryGetValue(property, out var v) ? v : property.DefaultValue;
 
@@ -97,71 +81,38 @@ namespace Xamarin.Forms
             values[property] = value;
             if (Equals(old, value)) return;
             property.changed?.Invoke(this, old, value);
-            OnPropertyChanged(property.PropertyName);
         }
 
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
+        public void SetBinding(BindableProperty targetProperty, Binding binding)
         {
-            if (bindings.TryGetValue(targetProperty, out var old)) old.Detach();
-            var b = (Binding)binding;
-            b.target = this; b.property = targetProperty;
-            bindings[targetProperty] = b;
-            b.Apply(context);
+            binding.target = this; binding.property = targetProperty;
+            bindings[targetProperty] = binding;
+            binding.Apply(context);
         }
-
-        protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
-            => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
-    public abstract class BindingBase { public string StringFormat { get; set; } public BindingMode Mode { get; set; } }
-
-    public sealed class Binding : BindingBase
+    public sealed class Binding
     {
-        public Binding() { }
         public Binding(string path) { Path = path; }
         public string Path { get; set; }
-        public object Source { get; set; }
         internal BindableObject target;
         internal BindableProperty property;
-        readonly List<(INotifyPropertyChanged, PropertyChangedEventHandler)> watched = new List<(INotifyPropertyChanged, PropertyChangedEventHandler)>();
         object last;
-        bool writing;
 
-        internal void Detach()
-        {
-            foreach (var (o, h) in watched) o.PropertyChanged -= h;
-            watched.Clear();
-        }
-
-        string[] Parts => string.IsNullOrEmpty(Path) || Path == "." ? new string[0] : Path.Split('.');
+        string[] Parts => string.IsNullOrEmpty(Path) ? new string[0] : Path.Split('.');
 
         internal void Apply(object context)
         {
-            Detach();
             last = context;
-            object value = Source ?? context;
-            foreach (var part in Parts)
-            {
-                if (value == null) break;
-                if (value is INotifyPropertyChanged npc)
-                {
-                    string name = part;
-                    PropertyChangedEventHandler h = (s, e) => { if (e.PropertyName == name || string.IsNullOrEmpty(e.PropertyName)) Apply(last); };
-                    npc.PropertyChanged += h;
-                    watched.Add((npc, h));
-                }
-                value = value.GetType().GetProperty(part)?.GetValue(value);
-            }
-            if (value != null && StringFormat != null) value = string.Format(StringFormat, value);
-            writing = true;
-            try { target.SetValueCore(property, value ?? property.DefaultValue); } finally { writing = false; }
+            object value = context;
+            foreach (var part in Parts) value = value?.GetType().GetProperty(part)?.GetValue(value);
+            target.SetValueCore(property, value ?? property.DefaultValue);
         }
 
         internal void WriteBack(object value)
         {
-            var mode = Mode == BindingMode.Default ? property.DefaultBindingMode : Mode;
-            if (writing || mode != BindingMode.TwoWay || Parts.Length == 0) return;
-            object obj = Source ?? last;
+            if (property.DefaultBindingMode != BindingMode.TwoWay) return;
+            object obj = last;
             var parts = Parts;
             for (int i = 0; i < parts.Length - 1 && obj != null; i++) obj = obj.GetType().GetProperty(parts[i])?.GetValue(obj);
             var p = obj?.GetType().GetProperty(parts[parts.Length - 1]);
@@ -176,7 +127,6 @@ namespace Xamarin.Forms
         internal ElementCollection(Element owner) { this.owner = owner; }
         protected override void InsertItem(int index, T item) { base.InsertItem(index, item); owner.AddLogical(item as Element); }
         protected override void RemoveItem(int index) { owner.RemoveLogical(this[index] as Element); base.RemoveItem(index); }
-        protected override void SetItem(int index, T item) { owner.RemoveLogical(this[index] as Element); base.SetItem(index, item); owner.AddLogical(item as Element); }
         protected override void ClearItems() { foreach (var i in this) owner.RemoveLogical(i as Element); base.ClearItems(); }
     }
 
@@ -218,21 +168,20 @@ namespace Xamarin.Forms
 
         protected override void OnBindingContextChanged()
         {
-            base.OnBindingContextChanged();
             foreach (var c in logical.ToList()) c.Inherit(BindingContext);
         }
     }
 
     public class VisualElement : Element
     {
-        public static readonly BindableProperty IsVisibleProperty = BindableProperty.P<VisualElement, bool>("IsVisible", true);
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.P<VisualElement, bool>("IsEnabled", true);
-        public static readonly BindableProperty OpacityProperty = BindableProperty.P<VisualElement, double>("Opacity", 1.0);
-        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.P<VisualElement, Color>("BackgroundColor", Color.Default);
-        public static readonly BindableProperty WidthRequestProperty = BindableProperty.P<VisualElement, double>("WidthRequest", -1.0);
-        public static readonly BindableProperty HeightRequestProperty = BindableProperty.P<VisualElement, double>("HeightRequest", -1.0);
-        public static readonly BindableProperty RotationProperty = BindableProperty.P<VisualElement, double>("Rotation");
-        public static readonly BindableProperty StyleProperty = BindableProperty.P<VisualElement, Style>("Style", null, BindingMode.OneWay, (b, o, n) => ((Style)n)?.ApplyTo(b));
+        public static readonly BindableProperty IsVisibleProperty = BindableProperty.P<bool>("IsVisible", true);
+        public static readonly BindableProperty IsEnabledProperty = BindableProperty.P<bool>("IsEnabled", true);
+        public static readonly BindableProperty OpacityProperty = BindableProperty.P<double>("Opacity", 1.0);
+        public static readonly BindableProperty BackgroundColorProperty = BindableProperty.P<Color>("BackgroundColor");
+        public static readonly BindableProperty WidthRequestProperty = BindableProperty.P<double>("WidthRequest", -1.0);
+        public static readonly BindableProperty HeightRequestProperty = BindableProperty.P<double>("HeightRequest", -1.0);
+        public static readonly BindableProperty RotationProperty = BindableProperty.P<double>("Rotation");
+        public static readonly BindableProperty StyleProperty = BindableProperty.P<Style>("Style", changed: (b, o, n) => ((Style)n)?.ApplyTo(b));
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -254,24 +203,21 @@ namespace Xamarin.Forms
 
         public INavigation Navigation => new NavigationProxy(this);
 
-        public void Layout(Rectangle bounds)
+        internal void Layout(Size size)
         {
-            if (Width == bounds.Width && Height == bounds.Height) return;
-            Width = bounds.Width; Height = bounds.Height;
-            OnSizeAllocated(Width, Height);
+            if (Width == size.Width && Height == size.Height) return;
+            Width = size.Width; Height = size.Height;
             SizeChanged?.Invoke(this, EventArgs.Empty);
         }
-
-        protected virtual void OnSizeAllocated(double width, double height) { }
 
         public bool AbortAnimation(string name) => Animation.Abort(this, name);
     }
 
     public class View : VisualElement
     {
-        public static readonly BindableProperty MarginProperty = BindableProperty.P<View, Thickness>("Margin");
-        public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.P<View, LayoutOptions>("HorizontalOptions", LayoutOptions.Fill);
-        public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.P<View, LayoutOptions>("VerticalOptions", LayoutOptions.Fill);
+        public static readonly BindableProperty MarginProperty = BindableProperty.P<Thickness>("Margin");
+        public static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.P<LayoutOptions>("HorizontalOptions", LayoutOptions.Fill);
+        public static readonly BindableProperty VerticalOptionsProperty = BindableProperty.P<LayoutOptions>("VerticalOptions", LayoutOptions.Fill);
         public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
         public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
         public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
@@ -372,7 +318,7 @@ namespace Xamarin.Forms
         // A page change shows on the main loop after the call that made it returns.
         internal static void Changed()
         {
-            if (pending || loop == null) return;
+            if (pending) return;
             pending = true;
             loop.Post(_ => { pending = false; Show(); }, null);
         }
@@ -380,14 +326,12 @@ namespace Xamarin.Forms
         static void Show()
         {
             var app = Application.Current;
-            if (app == null) return;
             var page = Visible(app.modals.Count > 0 ? app.modals[app.modals.Count - 1] : app.MainPage);
-            page?.Layout(new Rectangle(0, 0, screen.Width, screen.Height));
+            page.Layout(screen);
             if (page == shown) return;
             var old = shown;
             shown = page;
             old?.SendDisappearing();
-            if (page == null) return;
             page.SendAppearing();
             PageAppearing?.Invoke(page);
         }
@@ -407,8 +351,6 @@ namespace Xamarin.Forms
         readonly AutoResetEvent signal = new AutoResetEvent(false);
 
         public override void Post(SendOrPostCallback d, object state) { lock (queue) queue.Enqueue((d, state)); signal.Set(); }
-        public override void Send(SendOrPostCallback d, object state) => d(state);
-        public override SynchronizationContext CreateCopy() => this;
 
         internal void AddTimer(TimeSpan interval, Func<bool> callback) { lock (queue) timers.Add((DateTime.UtcNow + interval, interval, callback)); signal.Set(); }
 
@@ -446,44 +388,31 @@ namespace Xamarin.Forms
 
     public static class MessagingCenter
     {
-        class Sub { public object subscriber; public string message; public Type sender, args; public Action<object, object> callback; }
+        class Sub { public string message; public Type sender, args; public Action<object, object> callback; }
         static readonly List<Sub> subs = new List<Sub>();
 
         internal static void Clear() { lock (subs) subs.Clear(); }
 
-        static void Add(object subscriber, string message, Type sender, Type args, Action<object, object> callback)
+        static void Add(string message, Type sender, Type args, Action<object, object> callback)
         {
-            lock (subs) subs.Add(new Sub { subscriber = subscriber, message = message, sender = sender, args = args, callback = callback });
-        }
-
-        static void Remove(object subscriber, string message, Type sender, Type args)
-        {
-            lock (subs) subs.RemoveAll(s => s.subscriber == subscriber && s.message == message && s.sender == sender && s.args == args);
+            lock (subs) subs.Add(new Sub { message = message, sender = sender, args = args, callback = callback });
         }
 
         static void Deliver(object sender, string message, Type sendertype, Type args, object arg)
         {
             List<Sub> found;
             lock (subs) found = subs.Where(s => s.message == message && s.sender == sendertype && s.args == args).ToList();
-            foreach (var s in found)
-            {
-                bool live;
-                lock (subs) live = subs.Contains(s);
-                if (live) s.callback(sender, arg);
-            }
+            foreach (var s in found) s.callback(sender, arg);
         }
 
         public static void Send<TSender>(TSender sender, string message) where TSender : class => Deliver(sender, message, typeof(TSender), null, null);
         public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class => Deliver(sender, message, typeof(TSender), typeof(TArgs), args);
 
-        public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback, TSender source = null) where TSender : class
-            => Add(subscriber, message, typeof(TSender), null, (s, a) => { if (source == null || s == source) callback((TSender)s); });
+        public static void Subscribe<TSender>(object subscriber, string message, Action<TSender> callback) where TSender : class
+            => Add(message, typeof(TSender), null, (s, a) => callback((TSender)s));
 
-        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback, TSender source = null) where TSender : class
-            => Add(subscriber, message, typeof(TSender), typeof(TArgs), (s, a) => { if (source == null || s == source) callback((TSender)s, (TArgs)a); });
-
-        public static void Unsubscribe<TSender>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), null);
-        public static void Unsubscribe<TSender, TArgs>(object subscriber, string message) where TSender : class => Remove(subscriber, message, typeof(TSender), typeof(TArgs));
+        public static void Subscribe<TSender, TArgs>(object subscriber, string message, Action<TSender, TArgs> callback) where TSender : class
+            => Add(message, typeof(TSender), typeof(TArgs), (s, a) => callback((TSender)s, (TArgs)a));
     }
 
     public static class DependencyService
@@ -493,7 +422,6 @@ namespace Xamarin.Forms
 
         internal static void Clear() { lock (types) { types.Clear(); instances.Clear(); } }
 
-        public static void Register<T>() where T : class => Register<T, T>();
         public static void Register<T, TImpl>() where T : class where TImpl : class, T { lock (types) { types[typeof(T)] = typeof(TImpl); instances.Remove(typeof(T)); } }
 
         public static T Get<T>() where T : class
@@ -507,13 +435,7 @@ namespace Xamarin.Forms
         }
     }
 
-    public class Easing
-    {
-        readonly Func<double, double> f;
-        public Easing(Func<double, double> f) { this.f = f; }
-        public double Ease(double v) => f(v);
-        public static readonly Easing Linear = new Easing(x => x);
-    }
+    public class Easing { }
 
     public class Animation
     {
@@ -523,7 +445,7 @@ namespace Xamarin.Forms
         Action<double, bool> finished;
         double value;
 
-        public Animation(Action<double> callback, double start = 0, double end = 1, Easing easing = null, Action finished = null)
+        public Animation(Action<double> callback, double start, double end)
         {
             this.callback = callback; this.start = start; this.end = end;
         }
@@ -534,12 +456,11 @@ namespace Xamarin.Forms
             this.finished = finished;
             running[(owner, name)] = this;
             var began = DateTime.UtcNow;
-            easing = easing ?? Easing.Linear;
             Device.StartTimer(TimeSpan.FromMilliseconds(rate), () =>
             {
                 if (!running.TryGetValue((owner, name), out var a) || a != this) return false;
                 double t = length == 0 ? 1 : Math.Min(1, (DateTime.UtcNow - began).TotalMilliseconds / length);
-                value = start + (end - start) * easing.Ease(t);
+                value = start + (end - start) * t;
                 callback(value);
                 if (t < 1) return true;
                 finished?.Invoke(value, false);

@@ -11,9 +11,7 @@ namespace Xamarin.Forms
     {
         public const string AlertSignalName = "Xamarin.SendAlert";
         public const string PromptSignalName = "Xamarin.SendPrompt";
-        public static readonly BindableProperty PaddingProperty = BindableProperty.P<Page, Thickness>("Padding");
-        public static readonly BindableProperty TitleProperty = BindableProperty.P<Page, string>("Title");
-        public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+        public static readonly BindableProperty TitleProperty = BindableProperty.P<string>("Title");
         public string Title { get => (string)GetValue(TitleProperty); set => SetValue(TitleProperty, value); }
 
         protected virtual void OnAppearing() { }
@@ -31,9 +29,9 @@ namespace Xamarin.Forms
         }
 
         public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel",
-            string placeholder = null, int maxLength = -1, Keyboard keyboard = default, string initialValue = "")
+            string placeholder = null, int maxLength = -1, Keyboard keyboard = default)
         {
-            var args = new PromptArguments(title, message, accept, cancel, placeholder, maxLength, keyboard, initialValue);
+            var args = new PromptArguments(title, message);
             MessagingCenter.Send(this, PromptSignalName, args);
             return args.Result;
         }
@@ -50,8 +48,6 @@ namespace Xamarin.Forms
 
     public interface INavigation
     {
-        IReadOnlyList<Page> NavigationStack { get; }
-        IReadOnlyList<Page> ModalStack { get; }
         Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
@@ -83,8 +79,6 @@ namespace Xamarin.Forms
         List<Page> Stack => ((IPageStack)Host()).Stack;
         static List<Page> Modals => Application.Current.modals;
 
-        public IReadOnlyList<Page> NavigationStack => Stack.ToList();
-        public IReadOnlyList<Page> ModalStack => Modals.ToList();
         public Task PopToRootAsync() => PopToRootAsync(true);
 
         public Task PushAsync(Page page, bool animated) => PushAsync(page);
@@ -150,10 +144,10 @@ namespace Xamarin.Forms
 
     public class NavigationPage : Page, IPageStack
     {
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.P<NavigationPage, Color>("BarBackgroundColor", Color.Default);
-        public static readonly BindableProperty BarTextColorProperty = BindableProperty.P<NavigationPage, Color>("BarTextColor", Color.Default);
+        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.P<bool>("HasNavigationBar", true);
+        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.P<bool>("HasBackButton", true);
+        public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.P<Color>("BarBackgroundColor");
+        public static readonly BindableProperty BarTextColorProperty = BindableProperty.P<Color>("BarTextColor");
         public static void SetHasBackButton(BindableObject page, bool value) => page.SetValue(HasBackButtonProperty, value);
         public Color BarBackgroundColor { get => (Color)GetValue(BarBackgroundColorProperty); set => SetValue(BarBackgroundColorProperty, value); }
         public Color BarTextColor { get => (Color)GetValue(BarTextColorProperty); set => SetValue(BarTextColorProperty, value); }
@@ -161,19 +155,12 @@ namespace Xamarin.Forms
         readonly List<Page> stack = new List<Page>();
         List<Page> IPageStack.Stack => stack;
         public NavigationPage(Page root) { stack.Add(root); AddLogical(root); }
-        public Page RootPage => stack[0];
         public Page CurrentPage => stack[stack.Count - 1];
-        public Task PushAsync(Page page) => Navigation.PushAsync(page);
-        public Task<Page> PopAsync() => Navigation.PopAsync();
-        public Task PopToRootAsync() => Navigation.PopToRootAsync();
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class QueryPropertyAttribute : Attribute
     {
-        public QueryPropertyAttribute(string name, string queryId) { Name = name; QueryId = queryId; }
-        public string Name { get; }
-        public string QueryId { get; }
+        public QueryPropertyAttribute(string name, string queryId) { }
     }
 
     public class ShellNavigationState
@@ -184,26 +171,23 @@ namespace Xamarin.Forms
 
     public class BaseShellItem : Element
     {
-        public string Title { get; set; }
-        public string Route { get; set; }
-        internal string RouteOrName => Route ?? StyleId ?? GetType().Name;
+        internal string RouteOrName => StyleId ?? GetType().Name;
     }
 
-    [ContentProperty("Content")]
     public class ShellContent : BaseShellItem
     {
         public DataTemplate ContentTemplate { get; set; }
-        public object Content { get; set; }
+        Page page;
 
         // The page is made from the template the first time it is shown, then kept.
         internal Page Page()
         {
-            if (!(Content is Page))
+            if (page == null)
             {
-                Content = (Page)ContentTemplate.CreateContent();
-                AddLogical((Page)Content);
+                page = (Page)ContentTemplate.CreateContent();
+                AddLogical(page);
             }
-            return (Page)Content;
+            return page;
         }
     }
 
@@ -236,22 +220,21 @@ namespace Xamarin.Forms
     [ContentProperty("Items")]
     public class Shell : Page
     {
-        public static readonly BindableProperty TabBarIsVisibleProperty = BindableProperty.CreateAttached("TabBarIsVisible", typeof(bool), typeof(Shell), true);
-        public static new readonly BindableProperty BackgroundColorProperty = BindableProperty.CreateAttached("BackgroundColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty ForegroundColorProperty = BindableProperty.CreateAttached("ForegroundColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty TitleColorProperty = BindableProperty.CreateAttached("TitleColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty DisabledColorProperty = BindableProperty.CreateAttached("DisabledColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty UnselectedColorProperty = BindableProperty.CreateAttached("UnselectedColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty TabBarBackgroundColorProperty = BindableProperty.CreateAttached("TabBarBackgroundColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty TabBarForegroundColorProperty = BindableProperty.CreateAttached("TabBarForegroundColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty TabBarTitleColorProperty = BindableProperty.CreateAttached("TabBarTitleColor", typeof(Color), typeof(Shell), Color.Default);
-        public static readonly BindableProperty TabBarUnselectedColorProperty = BindableProperty.CreateAttached("TabBarUnselectedColor", typeof(Color), typeof(Shell), Color.Default);
+        public static readonly BindableProperty TabBarIsVisibleProperty = BindableProperty.P<bool>("TabBarIsVisible", true);
+        public static new readonly BindableProperty BackgroundColorProperty = BindableProperty.P<Color>("BackgroundColor");
+        public static readonly BindableProperty ForegroundColorProperty = BindableProperty.P<Color>("ForegroundColor");
+        public static readonly BindableProperty TitleColorProperty = BindableProperty.P<Color>("TitleColor");
+        public static readonly BindableProperty DisabledColorProperty = BindableProperty.P<Color>("DisabledColor");
+        public static readonly BindableProperty UnselectedColorProperty = BindableProperty.P<Color>("UnselectedColor");
+        public static readonly BindableProperty TabBarBackgroundColorProperty = BindableProperty.P<Color>("TabBarBackgroundColor");
+        public static readonly BindableProperty TabBarForegroundColorProperty = BindableProperty.P<Color>("TabBarForegroundColor");
+        public static readonly BindableProperty TabBarTitleColorProperty = BindableProperty.P<Color>("TabBarTitleColor");
+        public static readonly BindableProperty TabBarUnselectedColorProperty = BindableProperty.P<Color>("TabBarUnselectedColor");
         public static void SetTabBarIsVisible(BindableObject obj, bool value) => obj.SetValue(TabBarIsVisibleProperty, value);
 
         public static Shell Current => Application.Current?.MainPage as Shell;
         public IList<ShellItem> Items { get; }
-        ShellItem current;
-        public ShellItem CurrentItem { get => current ?? Items.FirstOrDefault(); set { current = value; Forms.Changed(); } }
+        public ShellItem CurrentItem => Items.FirstOrDefault();
         public Shell() { Items = new ElementCollection<ShellItem>(this); }
 
         public Page CurrentPage => CurrentItem?.CurrentItem?.Top;
@@ -286,18 +269,9 @@ namespace Xamarin.Forms.Internals
     public class PromptArguments
     {
         readonly TaskCompletionSource<string> result = new TaskCompletionSource<string>();
-        public PromptArguments(string title, string message, string accept, string cancel, string placeholder, int maxLength, Keyboard keyboard, string initialValue)
-        {
-            Title = title; Message = message; Accept = accept; Cancel = cancel; Placeholder = placeholder; MaxLength = maxLength; Keyboard = keyboard; InitialValue = initialValue;
-        }
+        public PromptArguments(string title, string message) { Title = title; Message = message; }
         public string Title { get; }
         public string Message { get; }
-        public string Accept { get; }
-        public string Cancel { get; }
-        public string Placeholder { get; }
-        public int MaxLength { get; }
-        public Keyboard Keyboard { get; }
-        public string InitialValue { get; }
         public Task<string> Result => result.Task;
         public void SetResult(string text) => result.TrySetResult(text);
     }
@@ -307,8 +281,6 @@ namespace Xamarin.Forms.PlatformConfiguration.iOSSpecific
 {
     public static class Page
     {
-        public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.CreateAttached("UseSafeArea", typeof(bool), typeof(Page), false);
-        public static bool GetUseSafeArea(BindableObject element) => (bool)element.GetValue(UseSafeAreaProperty);
-        public static void SetUseSafeArea(BindableObject element, bool value) => element.SetValue(UseSafeAreaProperty, value);
+        public static readonly BindableProperty UseSafeAreaProperty = BindableProperty.P<bool>("UseSafeArea");
     }
 }

@@ -24,20 +24,16 @@ namespace Xamarin.Forms.Xaml
         public XamlParseException(string message) : base(message) { }
     }
 
-    public enum XamlCompilationOptions { Skip = 1, Compile = 2 }
+    public enum XamlCompilationOptions { Compile }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, Inherited = false)]
     public sealed class XamlCompilationAttribute : Attribute
     {
-        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { XamlCompilationOptions = xamlCompilationOptions; }
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
+        public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions) { }
     }
 
-    [AttributeUsage(AttributeTargets.Class, Inherited = false)]
     public sealed class XamlFilePathAttribute : Attribute
     {
-        public XamlFilePathAttribute(string filePath = "") { FilePath = filePath; }
-        public string FilePath { get; }
+        public XamlFilePathAttribute(string filePath) { }
     }
 
     public static class Extensions
@@ -87,7 +83,7 @@ namespace Xamarin.Forms.Xaml
         {
             var type = ResolveType(el.Name);
             bool hasChildren = el.Elements().Any();
-            if (!hasChildren && (type.IsValueType || type == typeof(StyleSheet) || type == typeof(string)))
+            if (!hasChildren && (type.IsValueType || type == typeof(StyleSheet)))
                 return Convert(el.Value.Trim(), type);
             if (type == typeof(DataTemplate) || type == typeof(ControlTemplate))
             {
@@ -126,15 +122,13 @@ namespace Xamarin.Forms.Xaml
 
             foreach (var node in el.Nodes())
             {
-                if (node is XText text && !string.IsNullOrWhiteSpace(text.Value) && !(obj is StyleSheet))
-                    SetContent(obj, text.Value.Trim(), null);
                 if (!(node is XElement child)) continue;
                 if (child.Name.LocalName.Contains("."))
                 {
                     var prop = child.Name.LocalName.Substring(child.Name.LocalName.LastIndexOf('.') + 1);
                     var values = child.Elements().Select(c => (value: Create(c, ancestors), key: (string)c.Attribute(X + "Key"))).ToList();
                     var p = Prop(obj.GetType(), prop) ?? throw new XamlParseException($"No property {prop} on {obj.GetType().Name}.");
-                    if (values.Count == 1 && p.CanWrite && (values[0].value == null || p.PropertyType.IsInstanceOfType(values[0].value))) p.SetValue(obj, values[0].value);
+                    if (values.Count == 1 && p.CanWrite && p.PropertyType.IsInstanceOfType(values[0].value)) p.SetValue(obj, values[0].value);
                     else foreach (var v in values) AddTo(p.GetValue(obj), v.value, v.key);
                 }
                 else SetContent(obj, Create(child, ancestors), (string)child.Attribute(X + "Key"));
@@ -143,11 +137,10 @@ namespace Xamarin.Forms.Xaml
 
         void SetContent(object obj, object value, string key)
         {
-            if (obj is ResourceDictionary) { AddTo(obj, value, key); return; }
             var cp = (ContentPropertyAttribute)obj.GetType().GetCustomAttributes(typeof(ContentPropertyAttribute), true).FirstOrDefault();
             if (cp == null) { AddTo(obj, value, key); return; }
             var p = Prop(obj.GetType(), cp.Name);
-            if (p.CanWrite && (value == null || p.PropertyType.IsInstanceOfType(value) || value is string)) p.SetValue(obj, Convert(value, p.PropertyType));
+            if (p.CanWrite && p.PropertyType.IsInstanceOfType(value)) p.SetValue(obj, value);
             else AddTo(p.GetValue(obj), value, key);
         }
 
@@ -158,7 +151,6 @@ namespace Xamarin.Forms.Xaml
                 if (key != null) rd.Add(key, value);
                 else if (value is Style s) rd.Add(s);
                 else if (value is StyleSheet ss) rd.Add(ss);
-                else if (value is ResourceDictionary merged) rd.MergedDictionaries.Add(merged);
                 else throw new XamlParseException($"Resources need an x:Key ({value?.GetType().Name}).");
             }
             else if (collection is IList list) list.Add(value);
@@ -176,18 +168,16 @@ namespace Xamarin.Forms.Xaml
                 return;
             }
             object value = text;
-            if (text.StartsWith("{") && !text.StartsWith("{}"))
+            if (text.StartsWith("{"))
             {
                 value = Extension(text, el, ancestors);
                 if (value is Binding b)
                 {
-                    var bp = name.Contains(".") ? ResolveProperty(name, type, el) : FindProperty(type, name)
-                        ?? throw new XamlParseException($"No bindable property {name} on {type.Name}.");
+                    var bp = FindProperty(type, name) ?? throw new XamlParseException($"No bindable property {name} on {type.Name}.");
                     ((BindableObject)obj).SetBinding(bp, b);
                     return;
                 }
             }
-            else if (text.StartsWith("{}")) value = text.Substring(2);
 
             if (name.Contains("."))
             {
@@ -199,7 +189,7 @@ namespace Xamarin.Forms.Xaml
             var ev = type.GetEvent(name);
             if (ev != null)
             {
-                var method = FindMethod(root.GetType(), (string)value)
+                var method = root.GetType().GetMethod((string)value, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
                     ?? throw new XamlParseException($"No method {value} on {root.GetType().Name} for the event {name}.");
                 ev.AddEventHandler(obj, Delegate.CreateDelegate(ev.EventHandlerType, root, method));
                 return;
@@ -208,18 +198,7 @@ namespace Xamarin.Forms.Xaml
             if (prop != null) { ((BindableObject)obj).SetValue(prop, Convert(value, prop.ReturnType)); return; }
             var p = Prop(type, name);
             if (p != null && p.CanWrite) p.SetValue(obj, Convert(value, p.PropertyType));
-            else if (obj is BindableObject bo) bo.bag[name] = value;
             else throw new XamlParseException($"No property {name} on {type.Name}.");
-        }
-
-        static MethodInfo FindMethod(Type type, string name)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (m != null) return m;
-            }
-            return null;
         }
 
         static BindableProperty FindProperty(Type type, string name)
@@ -250,22 +229,20 @@ namespace Xamarin.Forms.Xaml
             int sp = inner.IndexOfAny(new[] { ' ', ',' });
             var kind = sp < 0 ? inner : inner.Substring(0, sp);
             var args = sp < 0 ? new string[0] : inner.Substring(sp + 1).Split(',').Select(s => s.Trim()).Where(s => s != "").ToArray();
-            string Arg(string key, int pos = 0)
+            string Arg(string key)
             {
                 var named = args.FirstOrDefault(s => s.StartsWith(key + "="));
-                if (named != null) return named.Substring(key.Length + 1).Trim().Trim('\'');
-                return args.Length > pos && !args[pos].Contains("=") ? args[pos] : null;
+                if (named != null) return named.Substring(key.Length + 1).Trim();
+                return args.Length > 0 && !args[0].Contains("=") ? args[0] : null;
             }
             switch (kind)
             {
                 case "StaticResource":
                     return FindResource(Arg("Key"), ancestors);
                 case "Binding":
-                    return new Binding(Arg("Path")) { StringFormat = Arg("StringFormat", 99), Mode = Arg("Mode", 99) is string m ? (BindingMode)Enum.Parse(typeof(BindingMode), m) : BindingMode.Default };
+                    return new Binding(Arg("Path"));
                 case "x:Type":
                     return ResolveTypeName(Arg("TypeName"), el);
-                case "x:Null":
-                    return null;
                 case "DataTemplate":
                     return new DataTemplate(ResolveTypeName(Arg("TypeName"), el));
                 default:
@@ -277,7 +254,7 @@ namespace Xamarin.Forms.Xaml
         {
             for (int i = ancestors.Count - 1; i >= 0; i--)
             {
-                var rd = ancestors[i] as ResourceDictionary ?? (ancestors[i] as VisualElement)?.ResourcesOrNull ?? (ancestors[i] as Application)?.Resources;
+                var rd = ancestors[i] as ResourceDictionary ?? (ancestors[i] as VisualElement)?.ResourcesOrNull;
                 if (rd != null && rd.TryGetValue(key, out var v)) return v;
             }
             if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var app)) return app;
@@ -317,7 +294,6 @@ namespace Xamarin.Forms.Xaml
                 .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
             if (implicitop != null) return implicitop.Invoke(null, new[] { value });
             if (value is string s) return FromString(s.Trim(), type);
-            if (value is IConvertible && typeof(IConvertible).IsAssignableFrom(type)) return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
             return value;
         }
 
@@ -327,12 +303,11 @@ namespace Xamarin.Forms.Xaml
         {
             var inv = CultureInfo.InvariantCulture;
             if (type.IsEnum) return Enum.Parse(type, s, true);
-            if (type == typeof(object)) return s;
             if (type == typeof(Color))
             {
                 if (s.StartsWith("#")) return Color.FromHex(s);
                 var f = typeof(Color).GetField(s, BindingFlags.Public | BindingFlags.Static | BindingFlags.IgnoreCase);
-                return f != null ? f.GetValue(null) : s == "Default" ? Color.Default : throw new XamlParseException($"Unknown color {s}");
+                return f?.GetValue(null) ?? throw new XamlParseException($"Unknown color {s}");
             }
             if (type == typeof(Thickness))
             {
@@ -343,13 +318,9 @@ namespace Xamarin.Forms.Xaml
                 return type.GetField(s, BindingFlags.Public | BindingFlags.Static)?.GetValue(null) ?? type.GetProperty(s, BindingFlags.Public | BindingFlags.Static)?.GetValue(null)
                     ?? throw new XamlParseException($"Unknown {type.Name} {s}");
             if (type == typeof(GridLength))
-            {
-                if (s == "Auto") return GridLength.Auto;
-                if (s.EndsWith("*")) return new GridLength(s == "*" ? 1 : D(s.TrimEnd('*')), GridUnitType.Star);
-                return new GridLength(D(s));
-            }
+                return s == "*" ? GridLength.Star : new GridLength(D(s));
             if (type == typeof(FlexBasis))
-                return s == "Auto" ? FlexBasis.Auto : s.EndsWith("%") ? new FlexBasis((float)(D(s.TrimEnd('%')) / 100), true) : new FlexBasis((float)D(s));
+                return new FlexBasis((float)(D(s.TrimEnd('%')) / 100), true);
             if (type == typeof(RowDefinitionCollection))
             {
                 var rows = new RowDefinitionCollection();
@@ -362,7 +333,6 @@ namespace Xamarin.Forms.Xaml
                 cols.AddRange(s.Split(',').Select(p => new ColumnDefinition { Width = (GridLength)FromString(p.Trim(), typeof(GridLength)) }));
                 return cols;
             }
-            if (type == typeof(ImageSource)) return ImageSource.FromFile(s);
             if (type == typeof(IList<string>)) return s.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (type == typeof(StyleSheet)) return StyleSheet.FromString(s);
             if (typeof(IConvertible).IsAssignableFrom(type)) return System.Convert.ChangeType(s, type, inv);

@@ -235,7 +235,7 @@ namespace Sysanix.Tests
             try
             {
                 run.Shows<ChargePage>();
-                run.Until(() => server.Charges.Any(c => c.user.email == "nav@example.com" && c.end == null));
+                run.Until(() => App._chargeactive);
                 Nav(run, "profile");
                 run.Shows<ProfilePage>();
                 run.Tap(run.Label("Charging History"));
