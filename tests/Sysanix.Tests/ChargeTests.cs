@@ -93,7 +93,7 @@ namespace Sysanix.Tests
             AppRun.server.EndCharge("SX-0070", "Complete");
         }
 
-        // job 12: offline codes of a station not available (back to scan) and of one requiring a subscription
+        // job 12: a code entered offline for a station not available (back to scan), one on a weak connection requiring a subscription
         [Fact]
         public void CodeEnteredOfflineForUnavailableOrSubscriptionStation()
         {
@@ -103,9 +103,11 @@ namespace Sysanix.Tests
             AppRun.Network(true);
             run.Shows<ScanPage>(10);
 
-            AppRun.Network(false);
+            Environment.SetEnvironmentVariable("SYSANIX_API_URL", "http://127.0.0.1:1/api/");   // a weak connection: no answer
             run.EnterCode("73");
-            AppRun.Network(true);
+            run.Shows<ScanComplete>();
+            run.Until(() => run.Find<Label>("spinnerlabel").Text.EndsWith("Your charge will start when your Internet connection improves."));
+            Environment.SetEnvironmentVariable("SYSANIX_API_URL", AppRun.server.Url + "/api/");
             run.Shows<SubscriptionModal>(10);
             Assert.Empty(run.alerts);
             Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "offline2@example.com");
