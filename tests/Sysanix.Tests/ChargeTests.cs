@@ -53,7 +53,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 11: the server ends the charge (a notification, back to scan); a start the server refuses
+        // job 11: the server ends the charge, complete or disconnected (a notification, back to scan); a start the server refuses
         [Fact]
         public void ServerEndingOrRefusingTheChargeReturnsToScan()
         {
@@ -66,6 +66,12 @@ namespace Sysanix.Tests
             AppRun.server.Charges.Last().start = DateTime.UtcNow.AddMinutes(-30);   // half an hour in: a charge that completed
             AppRun.server.EndCharge("SX-0070", "Complete");
             run.Until(() => output.ToString().Contains("Notification: Charge Complete: Your charge finished at "), 35);
+            run.Shows<ScanPage>();
+
+            run.EnterCode("70");
+            Charging(run);
+            AppRun.server.EndCharge("SX-0070", "Disconnected");
+            run.Until(() => output.ToString().Contains("Notification: Charger Offline: Your charger is not accessible to the network."), 35);
             Console.SetOut(console);
             run.Shows<ScanPage>();
 
