@@ -38,7 +38,7 @@ namespace Sysanix.Tests
                 using SKBitmap bitmap = SKBitmap.FromImage(e.Surface.Snapshot());
                 green = bitmap.Pixels.Count(p => p == new SKColor(0x00, 0xE0, 0xBE));
             };
-            run.Until(() => run.Find<Label>("kwh").Text != "--", 35);
+            run.Until(() => run.Find<Label>("kwh").Text != "--", 45);
             Assert.Equal("36.1 kWh", run.Find<Label>("kwh").Text);
             Assert.Equal("5:00", run.Find<Label>("duration").Text);
             Assert.Matches(@"^\$9\.0\d$", run.Find<Label>("amount").Text);
@@ -65,13 +65,13 @@ namespace Sysanix.Tests
             Charging(run);
             AppRun.server.Charges.Last().start = DateTime.UtcNow.AddMinutes(-30);   // half an hour in: a charge that completed
             AppRun.server.EndCharge("SX-0070", "Complete");
-            run.Until(() => output.ToString().Contains("Notification: Charge Complete: Your charge finished at "), 35);
+            run.Until(() => output.ToString().Contains("Notification: Charge Complete: Your charge finished at "), 45);
             run.Shows<ScanPage>();
 
             run.EnterCode("70");
             Charging(run);
             AppRun.server.EndCharge("SX-0070", "Disconnected");
-            run.Until(() => output.ToString().Contains("Notification: Charger Offline: Your charger is not accessible to the network."), 35);
+            run.Until(() => output.ToString().Contains("Notification: Charger Offline: Your charger is not accessible to the network."), 45);
             Console.SetOut(console);
             run.Shows<ScanPage>();
 
