@@ -165,7 +165,6 @@ namespace Sysanix.Tests
             run.Shows<LoginPage>();
             run.Until(() => !server.Tokens.ContainsValue(user));
         }
-    
 
         // job 17: profile's Help link lists the categories, one shows its questions and answers; the contact form sends (an empty one is refused)
         [Fact]
@@ -207,11 +206,11 @@ namespace Sysanix.Tests
                 run.Tap(run.Label("Report an Issue"));
                 run.Shows<ContactModal>();
                 run.Click("SUBMIT");
-            Assert.Equal("All fields are required", run.Alert());
+                Assert.Equal("All fields are required", run.Alert());
                 run.Type("contactsubject", "Cable");
                 run.Type("contactmessage", "Loose plug");
                 run.Click("SUBMIT");
-            Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
+                Assert.Equal("Your message has been sent to Sysanix.", run.Alert());
                 run.Shows<ChargePage>();
                 Assert.Contains("issue@example.com: Cable: Loose plug", server.Messages);
             }
