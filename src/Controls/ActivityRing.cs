@@ -18,7 +18,7 @@ namespace Sysanix.Controls
         public static readonly BindableProperty ProgressBarMaxProperty = BindableProperty.Create("MaxValue", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
         public static readonly BindableProperty GaugeWidthProperty = BindableProperty.Create("GaugeWidth", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
 
-        public readonly BindableProperty BarHeightProperty = BindableProperty.Create("BarHeight", typeof(double), typeof(ActivityRing), 0.0, BindingMode.TwoWay);
+        public static readonly BindableProperty BarHeightProperty = BindableProperty.Create("BarHeight", typeof(double), typeof(ActivityRing), 0.0, BindingMode.TwoWay);
 
         Slider sweepAngleSlider = new Slider();
 

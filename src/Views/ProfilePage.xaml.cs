@@ -300,6 +300,7 @@ namespace Sysanix.Views
             if (responsecode == 200)
             {
                 await DisplayAlert("Add Funds", "Your Sysanix account has been updated.", "OK");
+                UpdateAccountBalance();
             }
             else if (responsecode == 403)
             {

@@ -287,6 +287,7 @@ namespace Sysanix.Views
 
         private void OnStartChargeClicked(object sender, EventArgs e)
         {
+            if (this.stationrequest == null) return;
             App.Current.SetCurrentStation(this.stationrequest.station);
             ResetPage();
             AppShell.Current.goToChargePage();

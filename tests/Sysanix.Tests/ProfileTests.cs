@@ -71,7 +71,7 @@ namespace Sysanix.Tests
             Assert.Equal("70 kWh", Totals(run)[0]);
         }
 
-        // job 16: ADD $10 fails while billing is unpaid; once paid, ADD $25 adds to the balance
+        // job 16: ADD $10 fails while billing is unpaid; once paid, ADD $25 adds to the balance, shown at once
         [Fact]
         public void AddFundsNeedsPaidBilling()
         {
@@ -85,10 +85,6 @@ namespace Sysanix.Tests
             run.Click("ADD $25");
             Assert.Equal("Your Sysanix account has been updated.", run.Alert());
             Assert.Equal(2500, AppRun.ServerUser("funds@example.com").balance);
-            Nav(run, "history");
-            run.Shows<ChargingActivity>();
-            Nav(run, "profile");
-            run.Shows<ProfilePage>();
             run.Until(() => Text(run, "balanceamount") == "$25.00");
         }
 

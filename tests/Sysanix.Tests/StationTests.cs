@@ -89,7 +89,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 8 mistakes: unknown and unavailable codes alert and return to scan; "Not My Code!" returns; then FORCE START CHARGE starts at once
+        // job 8 mistakes: unknown and unavailable codes alert and return to scan; "Not My Code!" returns; then FORCE START CHARGE, tapped twice, starts at once
         [Fact]
         public void EnteredCodeMistakesNotMyCodeAndForceStart()
         {
@@ -112,6 +112,7 @@ namespace Sysanix.Tests
 
             run.Click("ENTER CODE");
             run.Until(() => run.page is ScanComplete && run.Find<FlexLayout>("station").IsVisible);
+            run.Click("FORCE START CHARGE");
             run.Click("FORCE START CHARGE");
             ChargeStarted(run, "entermistakes@example.com", "SX-0070");
         }
