@@ -41,7 +41,7 @@ namespace Sysanix.Tests
             run.Type("upassword", password);
         }
 
-        // job 1: no saved login shows the login page; a second start with the saved token goes straight into the app
+        // no saved login shows the login page; a second start with the saved token goes straight into the app
         [Fact]
         public void LaunchShowsLoginThenSavedLoginGoesStraightIn()
         {
@@ -53,7 +53,7 @@ namespace Sysanix.Tests
             Assert.Empty(second.alerts);
         }
 
-        // job 2: the Sign Up link, the policy links open the browser, a complete form makes the user and returns to login
+        // the Sign Up link, the policy links open the browser, a complete form makes the user and returns to login
         [Fact]
         public void SignUpMakesTheUser()
         {
@@ -79,7 +79,7 @@ namespace Sysanix.Tests
             Assert.Equal("IL", AppRun.ServerUser("signup@example.com").state);
         }
 
-        // job 2 mistakes: a missing field, no agreement, passwords that differ, an email already used
+        // a missing field, no agreement, passwords that differ, an email already used
         [Fact]
         public void SignUpMistakesAreAlerted()
         {
@@ -104,7 +104,7 @@ namespace Sysanix.Tests
             Assert.Single(AppRun.server.Users, u => u.email == "taken@example.com");
         }
 
-        // job 3: the right password opens the app's tabs, runs the status check and lands on the scan page
+        // the right password opens the app's tabs, runs the status check and lands on the scan page
         [Fact]
         public void LogInOpensTheApp()
         {
@@ -121,7 +121,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 3 mistakes: a wrong password or an empty field alerts and stays on the login page
+        // a wrong password or an empty field alerts and stays on the login page
         [Fact]
         public void LogInMistakesStayOnLogin()
         {
@@ -137,7 +137,7 @@ namespace Sysanix.Tests
             Assert.DoesNotContain(AppRun.server.Tokens.Values, u => u.email == "wrongpw@example.com");
         }
 
-        // job 4: the server forgets the token; the next call logs in again with the saved login
+        // the server forgets the token; the next call logs in again with the saved login
         [Fact]
         public void ForgottenTokenLogsInAgain()
         {
@@ -151,7 +151,7 @@ namespace Sysanix.Tests
             Assert.Contains(AppRun.server.Tokens.Values, u => u.email == "relogin@example.com");
         }
 
-        // job 4: when the saved login no longer works either, the app logs out to the login page
+        // when the saved login no longer works either, the app logs out to the login page
         [Fact]
         public void SavedLoginThatFailsLogsOut()
         {
@@ -167,7 +167,7 @@ namespace Sysanix.Tests
             Assert.DoesNotContain(AppRun.server.Tokens.Values, u => u.email == "expired@example.com");
         }
 
-        // job 5: SEND mails a reset token; RESET with it sets the new password, which then logs in
+        // SEND mails a reset token; RESET with it sets the new password, which then logs in
         [Fact]
         public void LostPasswordResetsIt()
         {
@@ -192,7 +192,7 @@ namespace Sysanix.Tests
             run.Shows<ScanPage>();
         }
 
-        // job 5 mistakes: no email, empty fields, passwords that differ, a wrong token
+        // no email, empty fields, passwords that differ, a wrong token
         [Fact]
         public void LostPasswordMistakesAreAlerted()
         {
@@ -213,7 +213,7 @@ namespace Sysanix.Tests
             Assert.Equal("secret1", AppRun.ServerUser("lost2@example.com").password);
         }
 
-        // job 6: the status check refreshes the RFIDs (the user only after an hour) and resumes a charge in progress
+        // the status check refreshes the RFIDs (the user only after an hour) and resumes a charge in progress
         [Fact]
         public void StatusCheckRefreshesAndResumesCharge()
         {
@@ -245,7 +245,7 @@ namespace Sysanix.Tests
             finally { AppRun.server.EndCharge("SX-0070", "Complete"); }
         }
 
-        // job 6 without a connection: the alert then the scan page; with no user stored, logout to the login page
+        // the status check without a connection: the alert then the scan page; with no user stored, logout to the login page
         [Fact]
         public void StatusCheckWithoutConnection()
         {
@@ -260,7 +260,7 @@ namespace Sysanix.Tests
             third.Shows<LoginPage>();
         }
 
-        // job 19: sleep shows the status tab; resume runs the status check again
+        // sleep shows the status tab; resume runs the status check again
         [Fact]
         public void SleepShowsStatusResumeChecksAgain()
         {

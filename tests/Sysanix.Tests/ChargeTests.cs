@@ -18,7 +18,7 @@ namespace Sysanix.Tests
             run.Until(() => run.Find<Label>("updatedisplay").Text.StartsWith("CHARGING "));
         }
 
-        // job 11: the charge starts on the server, the 30-second update shows
+        // the charge starts on the server, the 30-second update shows
         // the server's figures and fills the ring, the stop button stops it on the server
         [Fact]
         public void ChargeShowsProgressAndStopButtonStopsIt()
@@ -53,7 +53,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 11: the server ends the charge, complete or disconnected (a notification, back to scan); a start the server refuses
+        // the server ends the charge, complete or disconnected (a notification, back to scan); a start the server refuses
         [Fact]
         public void ServerEndingOrRefusingTheChargeReturnsToScan()
         {
@@ -82,7 +82,7 @@ namespace Sysanix.Tests
             Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "chargeend@example.com" && c.end == null);
         }
 
-        // job 12: a code entered offline; the background checks find the station when the connection is back
+        // a code entered offline; the background checks find the station when the connection is back
         [Fact]
         public void CodeEnteredOfflineStartsTheChargeWhenConnected()
         {
@@ -99,7 +99,7 @@ namespace Sysanix.Tests
             AppRun.server.EndCharge("SX-0070", "Complete");
         }
 
-        // job 12: a code entered offline for a station not available (back to scan), one on a weak connection requiring a subscription
+        // a code entered offline for a station not available (back to scan), one on a weak connection requiring a subscription
         [Fact]
         public void CodeEnteredOfflineForUnavailableOrSubscriptionStation()
         {
@@ -119,7 +119,7 @@ namespace Sysanix.Tests
             Assert.DoesNotContain(AppRun.server.Charges, c => c.user.email == "offline2@example.com");
         }
 
-        // job 13: RECENT CHARGERS lists the stations the user charged at; BACK TO CODE returns
+        // RECENT CHARGERS lists the stations the user charged at; BACK TO CODE returns
         [Fact]
         public void RecentChargersListsStations()
         {
@@ -137,7 +137,7 @@ namespace Sysanix.Tests
             run.Shows<ScanPage>();
         }
 
-        // job 13: the server answers an error
+        // the server answers an error
         [Fact]
         public void RecentChargersServerError()
         {
@@ -151,7 +151,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 14: "Don't See a QR Code?" opens the help window, CLOSE closes it
+        // "Don't See a QR Code?" opens the help window, CLOSE closes it
         [Fact]
         public void ScanHelpOpensAndCloses()
         {

@@ -29,7 +29,7 @@ namespace Sysanix.Tests
 
         static string[] Totals(AppRun run) => run.Find<FlexLayout>("chargesummarydetails").Descendants().OfType<Label>().Where((l, i) => i % 2 == 0).Select(l => l.Text).ToArray();
 
-        // job 15: the history tab shows the 30 days' totals and the transactions; tapping one shows its detail; offline: the alert
+        // the history tab shows the 30 days' totals and the transactions; tapping one shows its detail; offline: the alert
         [Fact]
         public void HistoryShowsSummaryTransactionsAndDetail()
         {
@@ -52,7 +52,7 @@ namespace Sysanix.Tests
             Assert.Equal("You are not connected to the Internet.", run.Alert());
         }
 
-        // job 16: name, email, latest charge, TOTAL / MONTH / YEAR totals and the balance of a user with a card on file
+        // name, email, latest charge, TOTAL / MONTH / YEAR totals and the balance of a user with a card on file
         [Fact]
         public void ProfileShowsUserLatestChargeTotalsAndBalance()
         {
@@ -71,7 +71,7 @@ namespace Sysanix.Tests
             Assert.Equal("70 kWh", Totals(run)[0]);
         }
 
-        // job 16: ADD $10 fails while billing is unpaid; once paid, ADD $25 adds to the balance, shown at once
+        // ADD $10 fails while billing is unpaid; once paid, ADD $25 adds to the balance, shown at once
         [Fact]
         public void AddFundsNeedsPaidBilling()
         {
@@ -88,7 +88,7 @@ namespace Sysanix.Tests
             run.Until(() => Text(run, "balanceamount") == "$25.00");
         }
 
-        // job 16: the profile window saves on the server (an empty field is refused); the password window checks its fields and the old password
+        // the profile window saves on the server (an empty field is refused); the password window checks its fields and the old password
         [Fact]
         public void ProfileAndPasswordWindows()
         {
@@ -126,7 +126,7 @@ namespace Sysanix.Tests
             Assert.Equal("newpass1", AppRun.ServerUser("window@example.com").password);
         }
 
-        // job 16: CANCEL SUBSCRIPTION (confirmed), RFID tokens added (10 digits only) and deleted (confirmed), LOG OUT
+        // CANCEL SUBSCRIPTION (confirmed), RFID tokens added (10 digits only) and deleted (confirmed), LOG OUT
         [Fact]
         public void SubscriptionRfidTokensAndLogout()
         {
@@ -162,7 +162,7 @@ namespace Sysanix.Tests
             run.Until(() => !server.Tokens.ContainsValue(user));
         }
 
-        // job 17: profile's Help link lists the categories, one shows its questions and answers; the contact form sends (an empty one is refused)
+        // profile's Help link lists the categories, one shows its questions and answers; the contact form sends (an empty one is refused)
         [Fact]
         public void HelpCategoriesAndContactForm()
         {
@@ -190,7 +190,7 @@ namespace Sysanix.Tests
             Assert.Contains("help@example.com: Billing: Two charges", server.Messages);
         }
 
-        // job 17: "Report an Issue" on the charge page opens the contact window, which sends (an empty one is refused)
+        // "Report an Issue" on the charge page opens the contact window, which sends (an empty one is refused)
         [Fact]
         public void ReportAnIssueFromChargePage()
         {
@@ -213,7 +213,7 @@ namespace Sysanix.Tests
             finally { server.EndCharge(station.sSerialNo, "Complete"); }
         }
 
-        // job 18: the bar's history, scan and profile buttons switch tabs; scan shows the charge page while a charge is active
+        // the bar's history, scan and profile buttons switch tabs; scan shows the charge page while a charge is active
         [Fact]
         public void NavigationBarSwitchesTabs()
         {

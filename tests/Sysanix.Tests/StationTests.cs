@@ -48,7 +48,7 @@ namespace Sysanix.Tests
             return file;
         }
 
-        // job 7: without a card only ADD CREDIT CARD; a good card goes to Stripe, the server has it on file, SCAN/ENTER CODE appear
+        // without a card only ADD CREDIT CARD; a good card goes to Stripe, the server has it on file, SCAN/ENTER CODE appear
         [Fact]
         public void AddCreditCardPutsCardOnFile()
         {
@@ -65,7 +65,7 @@ namespace Sysanix.Tests
             Assert.Contains(AppRun.ServerUser("card@example.com").paymentmethod, AppRun.server.PaymentMethods);
         }
 
-        // job 7 mistake: a bad card number gives Stripe's card error and no card on file
+        // a bad card number gives Stripe's card error and no card on file
         [Fact]
         public void BadCardNumberIsRefused()
         {
@@ -76,7 +76,7 @@ namespace Sysanix.Tests
             Assert.False(AppRun.ServerUser("badcard@example.com").iscardonfile);
         }
 
-        // job 8: ENTER CODE 70 shows the station, then after three seconds the charge page starts the charge
+        // ENTER CODE 70 shows the station, then after three seconds the charge page starts the charge
         [Fact]
         public void EnteredCodeShowsStationThenCharge()
         {
@@ -89,7 +89,7 @@ namespace Sysanix.Tests
             Assert.Empty(run.alerts);
         }
 
-        // job 8 mistakes: unknown and unavailable codes alert and return to scan; "Not My Code!" returns; then FORCE START CHARGE, tapped twice, starts at once
+        // unknown and unavailable codes alert and return to scan; "Not My Code!" returns; then FORCE START CHARGE, tapped twice, starts at once
         [Fact]
         public void EnteredCodeMistakesNotMyCodeAndForceStart()
         {
@@ -117,7 +117,7 @@ namespace Sysanix.Tests
             ChargeStarted(run, "entermistakes@example.com", "SX-0070");
         }
 
-        // job 9: SCAN CODE reads the camera's QR picture of 70: the station, then the charge page
+        // SCAN CODE reads the camera's QR picture of 70: the station, then the charge page
         [Fact]
         public void ScannedCodeShowsStationThenCharge()
         {
@@ -130,7 +130,7 @@ namespace Sysanix.Tests
             ChargeStarted(run, "scan@example.com", "SX-0070");
         }
 
-        // job 9 mistake: a picture with no QR code: nothing happens
+        // a picture with no QR code: nothing happens
         [Fact]
         public void PictureWithoutCodeDoesNothing()
         {
@@ -150,7 +150,7 @@ namespace Sysanix.Tests
             Assert.Null(App._qrcode);
         }
 
-        // job 10: station 73 needs a subscription; with billing paid SUBSCRIBE subscribes on the server and goes on to charge
+        // station 73 needs a subscription; with billing paid SUBSCRIBE subscribes on the server and goes on to charge
         [Fact]
         public void SubscriptionPaidStartsCharge()
         {
@@ -164,7 +164,7 @@ namespace Sysanix.Tests
             ChargeStarted(run, "subscribe@example.com", "SX-0073");
         }
 
-        // job 10 mistakes: unpaid billing declines the subscription, CANCEL closes the window; both return to scan
+        // unpaid billing declines the subscription, CANCEL closes the window; both return to scan
         [Fact]
         public void SubscriptionDeclinedOrCancelledReturnsToScan()
         {
