@@ -100,7 +100,7 @@ namespace Sysanix.Views
 
         void ScreenSizeChanged(object sender, EventArgs e)
         {
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 Thickness flexmargin = flexcontainer.Margin;
                 if (Height > ScreenSizes.iNotch)
@@ -161,7 +161,7 @@ namespace Sysanix.Views
             {
                 listfooter.HeightRequest = 385;
             }
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 listfooter.HeightRequest = 340;
             }

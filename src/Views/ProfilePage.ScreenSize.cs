@@ -9,7 +9,7 @@ namespace Sysanix.Views
     {
         void ScreenSizeChanged(object sender, EventArgs e)
         {
-            if (Device.RuntimePlatform == "iOS" && this.Height > ScreenSizes.iNotch)
+            if (Device.RuntimePlatform == Device.iOS && this.Height > ScreenSizes.iNotch)
             {
                 Thickness navMargin = floatingnav.Margin;
                 navMargin.Bottom = AppConstants.NavMarginNotch;

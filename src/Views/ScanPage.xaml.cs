@@ -174,7 +174,7 @@ namespace Sysanix.Views
         {
             logoframe.WidthRequest = this.Width - 0;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
 
                 var newThickness = flexcontainer.Margin;
@@ -227,7 +227,7 @@ namespace Sysanix.Views
                 FlexLayout.SetBasis(logoframe, new FlexBasis(0.45f, true));
             }
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 if (this.Height <= ScreenSizes.AndroidHDPI)
                 {

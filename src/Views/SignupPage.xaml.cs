@@ -148,7 +148,7 @@ namespace Sysanix.Views
                 signupframe.WidthRequest = 280;
                 logintitle.FontSize = 24;
             }
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 var padding = pagewrap.Padding;
                 padding.Bottom = 30;

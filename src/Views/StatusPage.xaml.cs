@@ -66,7 +66,7 @@ namespace Sysanix.Views
 
             internet = App.Current.CheckInternet();
 
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 Device.StartTimer(new TimeSpan(0, 0, 6), () => {
                     System.Console.WriteLine("status: Android timer");
