@@ -153,9 +153,9 @@ namespace Sysanix
             }
             
             SysanixLogin loginrequest = new SysanixLogin(JsonConvert.DeserializeObject<LoginObject>(tokendata));
-            int success = await loginrequest.SubmitLogin();
+            int responsecode = await loginrequest.SubmitLogin();
             
-            if (success != 200)
+            if (responsecode != 200)
             {
                 SysanixLogout();
 

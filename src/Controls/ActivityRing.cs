@@ -13,9 +13,9 @@ namespace Sysanix.Controls
         SKPaintSurfaceEventArgs args;
         public static readonly BindableProperty LineColorProperty = BindableProperty.Create("LineColor", typeof(Color), typeof(ActivityRing), Color.Default, BindingMode.TwoWay);
         public static readonly BindableProperty GaugeValueProperty = BindableProperty.Create("GaugeValue", typeof(int), typeof(ActivityRing), 0, BindingMode.OneWay, propertyChanged: OnPropertyChanged);
-        public static readonly BindableProperty ProgressBarWidthProperty = BindableProperty.Create("BarWidth", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
-        public static readonly BindableProperty ProgressBarMinProperty = BindableProperty.Create("MinValue", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
-        public static readonly BindableProperty ProgressBarMaxProperty = BindableProperty.Create("MaxValue", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
+        public static readonly BindableProperty BarWidthProperty = BindableProperty.Create("BarWidth", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
+        public static readonly BindableProperty MinValueProperty = BindableProperty.Create("MinValue", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
+        public static readonly BindableProperty MaxValueProperty = BindableProperty.Create("MaxValue", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
         public static readonly BindableProperty GaugeWidthProperty = BindableProperty.Create("GaugeWidth", typeof(int), typeof(ActivityRing), null, BindingMode.TwoWay);
 
         public static readonly BindableProperty BarHeightProperty = BindableProperty.Create("BarHeight", typeof(double), typeof(ActivityRing), 0.0, BindingMode.TwoWay);
@@ -27,7 +27,7 @@ namespace Sysanix.Controls
             try
             {
                 VerticalOptions = LayoutOptions.Center;
-                PaintSurface += OnCanvasViewPaintSurfaceAsync;
+                PaintSurface += OnCanvasViewPaintSurface;
                 sweepAngleSlider.Minimum = 0;
                 sweepAngleSlider.Maximum = 260;
                 sweepAngleSlider.IsVisible = false;
@@ -72,8 +72,8 @@ namespace Sysanix.Controls
 
         public int BarWidth
         {
-            get => (int)GetValue(ProgressBarWidthProperty);
-            set => SetValue(ProgressBarWidthProperty, value);
+            get => (int)GetValue(BarWidthProperty);
+            set => SetValue(BarWidthProperty, value);
         }
 
         public int GaugeWidth
@@ -84,17 +84,17 @@ namespace Sysanix.Controls
 
         public int MinValue
         {
-            get => (int)GetValue(ProgressBarMinProperty);
-            set => SetValue(ProgressBarMinProperty, value);
+            get => (int)GetValue(MinValueProperty);
+            set => SetValue(MinValueProperty, value);
         }
 
         public int MaxValue
         {
-            get => (int)GetValue(ProgressBarMaxProperty);
-            set => SetValue(ProgressBarMaxProperty, value);
+            get => (int)GetValue(MaxValueProperty);
+            set => SetValue(MaxValueProperty, value);
         }
 
-        private void OnCanvasViewPaintSurfaceAsync(object sender, SKPaintSurfaceEventArgs args)
+        private void OnCanvasViewPaintSurface(object sender, SKPaintSurfaceEventArgs args)
         {
             this.args = args;
             this.drawGauge();
@@ -145,14 +145,14 @@ namespace Sysanix.Controls
 
                 canvas.Clear();
 
-                float LineWith = Convert.ToInt32(BarHeight);
+                float LineWidth = Convert.ToInt32(BarHeight);
                 int CanvasWidth = info.Width / 2;
                 float LineHeight = Convert.ToInt32(BarHeight * 1.5);
 
                 int cordX = (int)(CanvasWidth - LineHeight);
-                int cordY = (int)(LineHeight - LineHeight + LineWith);
+                int cordY = (int)(LineHeight - LineHeight + LineWidth);
                 int secondCordX = (int)(CanvasWidth + LineHeight);
-                int secondCordY = (int)(LineHeight + LineHeight + LineWith);
+                int secondCordY = (int)(LineHeight + LineHeight + LineWidth);
 
                 SKPaint GaugeBorderColor = new SKPaint
                 {

@@ -8,14 +8,14 @@ namespace Sysanix.Controls
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class FloatingNav : ContentView
     {
-        public static readonly BindableProperty DisplayType =
+        public static readonly BindableProperty NavTypeProperty =
           BindableProperty.Create("NavType", typeof(string), typeof(FloatingNav), "all",
                                   BindingMode.TwoWay, null, OnPropertyChanged);
 
         public string NavType
         {
-            get { return (string)GetValue(DisplayType); }
-            set { SetValue(DisplayType, value); }
+            get { return (string)GetValue(NavTypeProperty); }
+            set { SetValue(NavTypeProperty, value); }
         }
         public FloatingNav()
         {

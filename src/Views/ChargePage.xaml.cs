@@ -558,9 +558,9 @@ namespace Sysanix.Views
                 statusmargin.Top = 0;
                 statusmargin.Bottom = 5;
                 statusdisplay.Margin = statusmargin;
-                Thickness updatedisplaymargin = stationtitle.Margin;
-                updatedisplaymargin.Top = 5;
-                stationtitle.Margin = updatedisplaymargin;
+                Thickness stationtitlemargin = stationtitle.Margin;
+                stationtitlemargin.Top = 5;
+                stationtitle.Margin = stationtitlemargin;
                 navspacer.HeightRequest = 100;
             }
             else if (Height <= ScreenSizes.iPhonePlus)
@@ -598,9 +598,9 @@ namespace Sysanix.Views
                 statusmargin.Top = 0;
                 statusmargin.Bottom = 10;
                 statusdisplay.Margin = statusmargin;
-                Thickness updatedisplaymargin = stationtitle.Margin;
-                updatedisplaymargin.Top = 5;
-                stationtitle.Margin = updatedisplaymargin;
+                Thickness stationtitlemargin = stationtitle.Margin;
+                stationtitlemargin.Top = 5;
+                stationtitle.Margin = stationtitlemargin;
                 navspacer.HeightRequest = 155;
             }
             else if (Height <= ScreenSizes.iPhonePro)

@@ -41,7 +41,7 @@ namespace Sysanix.Views
 
             ContactObject co = new ContactObject { subject = subject, message = message };
             ContactAPI api = new ContactAPI(co);
-            var success = await api.SubmitForm();
+            var responsecode = await api.SubmitForm();
 
             ai.IsVisible = false;
             ai.IsRunning = false;
@@ -49,12 +49,12 @@ namespace Sysanix.Views
             submitbutton.IsEnabled = true;
             cancelbutton.IsEnabled = true;
 
-            if (success == 200)
+            if (responsecode == 200)
             {
                 await DisplayAlert("Sysanix", "Your message has been sent to Sysanix.", "OK");
                 await Navigation.PopModalAsync();
             }
-            else if (success == 403)
+            else if (responsecode == 403)
             {
                 await Navigation.PopModalAsync();
             }

@@ -59,7 +59,7 @@ namespace Sysanix.Views
 
             UpdateUserName();
             CheckCardonfile();
-            UpdateSuscriptionButton();
+            UpdateSubscriptionButton();
             UpdateRFIDlist();
 
             if (!App.Current.CheckInternet())
@@ -370,7 +370,7 @@ namespace Sysanix.Views
             }
         }
 
-        void UpdateSuscriptionButton()
+        void UpdateSubscriptionButton()
         {
             if (App._sysanixuser.issubscribed)
             {

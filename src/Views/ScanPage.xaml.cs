@@ -101,7 +101,7 @@ namespace Sysanix.Views
 
         async void OnScanButtonClicked(object sender, EventArgs e)
         {
-            string results = "70";
+            string qrcode = "70";
 
             if (DeviceInfo.DeviceType == DeviceType.Physical)
             {
@@ -118,13 +118,13 @@ namespace Sysanix.Views
                     return;
                 }
 
-                results = result.Text;
+                qrcode = result.Text;
             }
 
 
             this.Title = "";
 
-            App.Current.SetQRcode(results);
+            App.Current.SetQRcode(qrcode);
             App.Current.SetScanCompleteActive(true);
 
             await Navigation.PushAsync(new ScanComplete());
