@@ -89,12 +89,12 @@ namespace Sysanix.Views
 			var frame = (Frame)sender;
 			var dataitem = (Transaction)frame.BindingContext;
 			
-			DetailPage DetailPage = new DetailPage(); // XAML page
+			DetailPage detailpage = new DetailPage(); // XAML page
 			
-			DetailPage.ClearDetail();
-			DetailPage.selectedTransaction = dataitem;
+			detailpage.ClearDetail();
+			detailpage.selectedTransaction = dataitem;
 			
-			Shell.Current.Navigation.PushAsync(DetailPage, true);
+			Shell.Current.Navigation.PushAsync(detailpage, true);
 
 		}
 

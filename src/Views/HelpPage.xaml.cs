@@ -31,14 +31,14 @@ namespace Sysanix.Views
 
         async void OnCategorySelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!(e.CurrentSelection.FirstOrDefault() is HelpCategory c))
+            if (!(e.CurrentSelection.FirstOrDefault() is HelpCategory category))
             {
                 return;
             }
 
             Title = "";
 
-            await Navigation.PushAsync(new HelpCategoryPage(c));
+            await Navigation.PushAsync(new HelpCategoryPage(category));
 
             var cv = (CollectionView) sender;
             cv.SelectedItem = null;

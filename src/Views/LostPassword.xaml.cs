@@ -60,14 +60,14 @@ namespace Sysanix.Views
                 await DisplayAlert("Sysanix", "You are not connected to the Internet.", "OK");
                 return;
             }
-            string st = token.Text;
-            string p1 = upassword.Text;
-            string p2 = upassword2.Text;
-            if (string.IsNullOrEmpty(st) || string.IsNullOrEmpty(p1) || string.IsNullOrEmpty(p2)) {
+            string resettoken = token.Text;
+            string password = upassword.Text;
+            string password2 = upassword2.Text;
+            if (string.IsNullOrEmpty(resettoken) || string.IsNullOrEmpty(password) || string.IsNullOrEmpty(password2)) {
                 await DisplayAlert("Reset Password", "All fields are required", "OK");
                 return;
             }
-            if (p1 != p2) {
+            if (password != password2) {
                 await DisplayAlert("Reset Password", "Passwords must match", "OK");
                 return;
             }
@@ -79,8 +79,8 @@ namespace Sysanix.Views
             resetai.IsVisible = true;
 
             ResetPasswordObject rp = new ResetPasswordObject {
-                token = st,
-                newPassword = p1
+                token = resettoken,
+                newPassword = password
             };
             ResetPasswordAPI rpapi = new ResetPasswordAPI(rp);
             int rc = await rpapi.ResetPassword();

@@ -45,13 +45,13 @@ namespace Sysanix.Views
                     ai.IsVisible = true;
 
                     //call api
-                    PasswordObject po = new PasswordObject
+                    PasswordObject passwordobject = new PasswordObject
                     {
                         oldPassword = oldpass,
                         newPassword = userpass
                     };
-                    UpdatePassword up = new UpdatePassword(po);
-                    int result = await up.SubmitPasswordUpdate();
+                    UpdatePassword passwordupdate = new UpdatePassword(passwordobject);
+                    int result = await passwordupdate.SubmitPasswordUpdate();
 
                     //stop activity indicator
                     ai.IsVisible = false;

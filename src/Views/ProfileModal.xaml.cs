@@ -73,8 +73,8 @@ namespace Sysanix.Views
             formdata.uemail = uemail.ToLower();
 
             // Submit profile update
-            var p = new UpdateProfile(formdata);
-            int code = await p.SubmitProfileUpdate();
+            var profileupdate = new UpdateProfile(formdata);
+            int code = await profileupdate.SubmitProfileUpdate();
 
             // Hide activity indicator
             ai.IsVisible = false;
@@ -83,17 +83,17 @@ namespace Sysanix.Views
             if (code == 200)
             {
                 // Update stored user info
-                SysanixUser c = App._sysanixuser;
-                c.namefirst = formdata.unamefirst;
-                c.namelast = formdata.unamelast;
-                c.address1 = formdata.uaddress1;
-                c.address2 = formdata.uaddress2;
-                c.city = formdata.ucity;
-                c.state = formdata.ustate;
-                c.zip = formdata.uzip;
-                c.phone = formdata.uphone;
-                c.email = formdata.uemail;
-                App.Current.SetUser(c);
+                SysanixUser user = App._sysanixuser;
+                user.namefirst = formdata.unamefirst;
+                user.namelast = formdata.unamelast;
+                user.address1 = formdata.uaddress1;
+                user.address2 = formdata.uaddress2;
+                user.city = formdata.ucity;
+                user.state = formdata.ustate;
+                user.zip = formdata.uzip;
+                user.phone = formdata.uphone;
+                user.email = formdata.uemail;
+                App.Current.SetUser(user);
 
                 // Alert success and exit modal
                 await DisplayAlert("Update Profile", "Your profile has been updated.", "OK");

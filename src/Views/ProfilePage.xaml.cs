@@ -398,9 +398,9 @@ namespace Sysanix.Views
 
         async void DeleteRFIDentry(object sender, EventArgs e)
         {
-            Button s = (Button)sender;
+            Button deletebutton = (Button)sender;
 
-            string[] rfid = s.StyleId.Split('/');
+            string[] rfid = deletebutton.StyleId.Split('/');
 
             bool answer = await DisplayAlert("Are you sure?", "This will delete Token " + rfid[0] + ".", "Yes", "No");
             if (answer == false) return;

@@ -32,8 +32,8 @@ namespace Sysanix.Views
             MessagingCenter.Subscribe<TriggerBackgroundStation>(this, "CheckStation", (message) => {
                  if (pagecomplete) return;
                 Console.WriteLine("Checking BackgroundStation");
-                BackgroundStation b = new BackgroundStation();
-                b.CheckStation();
+                BackgroundStation backgroundstation = new BackgroundStation();
+                backgroundstation.CheckStation();
             });
 
             MessagingCenter.Subscribe<BackgroundStation>(this, "unavailable", (sender) => {
@@ -302,39 +302,39 @@ namespace Sysanix.Views
         {
             if (Device.RuntimePlatform == Device.iOS)
             {
-                Thickness tempmargins = this.flexcontainer.Margin;
+                Thickness containermargin = this.flexcontainer.Margin;
                 if (Height > ScreenSizes.iNotch)
                 {
-                    tempmargins.Top = AppConstants.FlexMarginNotch;
+                    containermargin.Top = AppConstants.FlexMarginNotch;
                 }
                 else
                 {
-                    tempmargins.Top = AppConstants.FlexMarginiPhone;
+                    containermargin.Top = AppConstants.FlexMarginiPhone;
                 }
-                this.flexcontainer.Margin = tempmargins;
+                this.flexcontainer.Margin = containermargin;
             }
             if(Height <= ScreenSizes.iPhoneSE)
             {
                 this.plugicon.WidthRequest = 90;
                 this.plugicon.HeightRequest = 90;
-                Thickness temp = this.plugicon.Margin;
-                temp.Bottom = 10;
-                this.plugicon.Margin = temp;
+                Thickness plugiconmargin = this.plugicon.Margin;
+                plugiconmargin.Bottom = 10;
+                this.plugicon.Margin = plugiconmargin;
 
                 this.congrats.FontSize = 24;
-                Thickness temppad = this.congrats.Padding;
-                temppad.Left = 20;
-                temppad.Right = 20;
-                this.congrats.Padding = temppad;
-                Thickness temp2 = this.congrats.Margin;
-                temp2.Bottom = 10;
-                this.congrats.Margin = temp2;
+                Thickness congratspadding = this.congrats.Padding;
+                congratspadding.Left = 20;
+                congratspadding.Right = 20;
+                this.congrats.Padding = congratspadding;
+                Thickness congratsmargin = this.congrats.Margin;
+                congratsmargin.Bottom = 10;
+                this.congrats.Margin = congratsmargin;
 
                 this.actionframe.HeightRequest = 200;
-                Thickness temp3 = this.actiontext.Margin;
-                temp3.Top = 15;
-                temp3.Bottom = 15;
-                this.actiontext.Margin = temp3;
+                Thickness actiontextmargin = this.actiontext.Margin;
+                actiontextmargin.Top = 15;
+                actiontextmargin.Bottom = 15;
+                this.actiontext.Margin = actiontextmargin;
             }
             else if (Height <= ScreenSizes.iPhoneSE2)
             {

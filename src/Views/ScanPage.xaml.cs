@@ -177,22 +177,22 @@ namespace Sysanix.Views
             if (Device.RuntimePlatform == Device.iOS)
             {
 
-                var newThickness = flexcontainer.Margin;
+                var containermargin = flexcontainer.Margin;
                 if (this.Height > ScreenSizes.iNotch)
                 {
-                    newThickness.Top = AppConstants.FlexMarginNotch;
+                    containermargin.Top = AppConstants.FlexMarginNotch;
 
-                    var myThickness = floatingnav.Margin;
-                    myThickness.Bottom = AppConstants.NavMarginNotch;
-                    floatingnav.Margin = myThickness;
+                    var navmargin = floatingnav.Margin;
+                    navmargin.Bottom = AppConstants.NavMarginNotch;
+                    floatingnav.Margin = navmargin;
 
                 }
                 else
                 {
-                    newThickness.Top = AppConstants.FlexMarginiPhone;
+                    containermargin.Top = AppConstants.FlexMarginiPhone;
                 }
 
-                flexcontainer.Margin = newThickness;
+                flexcontainer.Margin = containermargin;
 
             }
 

@@ -398,19 +398,19 @@ namespace Sysanix.Views
                 return;
             }
 
-            SysanixStationSerialAPI command = new SysanixStationSerialAPI(serialno, timeout);
-            await command.SubmitSerialNo();
-            if (command.status == 200)
+            SysanixStationSerialAPI stationrequest = new SysanixStationSerialAPI(serialno, timeout);
+            await stationrequest.SubmitSerialNo();
+            if (stationrequest.status == 200)
             {
-                App.Current.SetCurrentStation(command.station);
+                App.Current.SetCurrentStation(stationrequest.station);
                 ExitSetStation();
                 return;
             }
-            else if (command.status == 403)
+            else if (stationrequest.status == 403)
             {
                 return;
             }
-            else if (command.status == 990) {
+            else if (stationrequest.status == 990) {
                 ExitStatusPage("weak");
             }
             else

@@ -31,8 +31,8 @@ namespace Sysanix.Views
             ai.IsRunning = true;
             ai.IsVisible = true;
 
-            SubscriptionStartAPI sApi = new SubscriptionStartAPI();
-            var result = await sApi.StartSubscription();
+            SubscriptionStartAPI subscriptionapi = new SubscriptionStartAPI();
+            var result = await subscriptionapi.StartSubscription();
 
             ai.IsVisible = false;
             ai.IsRunning = false;
