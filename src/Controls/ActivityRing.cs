@@ -134,8 +134,8 @@ namespace Sysanix.Controls
             float FirstAngle = -220;
             float SweepAngle = 260;
 
-            float percentage = ((float)GaugeValue - (float)MinValue) / (MaxValue - MinValue);
-            float progressSweepAngle = (float)(SweepAngle * percentage);
+            float percentage = ((float)GaugeValue - MinValue) / (MaxValue - MinValue);
+            float progressSweepAngle = SweepAngle * percentage;
 
             try
             {

@@ -446,8 +446,7 @@ namespace Sysanix.Views
         {
             await Task.Delay(500);
 
-            int value = GaugeValue;
-            for(int i=0; i< value; i += 5)
+            for(int i=0; i< GaugeValue; i += 5)
             {
                 chargering.GaugeValue = i;
                 await Task.Delay(40);

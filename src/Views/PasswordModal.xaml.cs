@@ -14,8 +14,7 @@ namespace Sysanix.Views
 
         async void OnUpdateButtonClicked(object sender, EventArgs e)
         {
-            NetworkAccess current = Connectivity.NetworkAccess;
-            if (current != NetworkAccess.Internet)
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
                 await DisplayAlert("Sysanix", "You are not connected to the Internet.", "OK");
             }

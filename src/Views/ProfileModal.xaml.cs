@@ -14,7 +14,7 @@ namespace Sysanix.Views
         public ProfileModal()
         {
             InitializeComponent();
-            this.SizeChanged += new EventHandler(ScreenSizeChanged);
+            this.SizeChanged += ScreenSizeChanged;
 
             // Set default input values
             userInfo.BindingContext = App._sysanixuser;

@@ -172,7 +172,7 @@ namespace Sysanix.Views
 
         void ScreenSizeChanged(object sender, System.EventArgs e)
         {
-            logoframe.WidthRequest = this.Width - 0;
+            logoframe.WidthRequest = this.Width;
 
             if (Device.RuntimePlatform == Device.iOS)
             {

@@ -18,8 +18,7 @@ namespace Sysanix.Views
 
         async void OnSubscribeButtonClicked(object sender, EventArgs e)
         {
-            var networkStatus = Connectivity.NetworkAccess;
-            if (networkStatus != NetworkAccess.Internet)
+            if (Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
                 await DisplayAlert("Sysanix", "You are not connected to the Internet.", "OK");
                 return;

@@ -11,8 +11,6 @@ namespace Sysanix.Models
         public int status { get; set; }
         public SysanixUser user { get; private set; }
 
-        private SwaggerService _api = new SwaggerService();
-
         public SysanixUserAPI(int timeout = 0)
         {
             this.timeout = timeout;
