@@ -154,7 +154,7 @@ namespace Sysanix.Controls
                 int secondCordX = (int)(CanvasWidth + LineHeight);
                 int secondCordY = (int)(LineHeight + LineHeight + LineWidth);
 
-                SKPaint GaugeBorderColor = new SKPaint
+                using SKPaint GaugeBorderColor = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = Color.FromHex("#DBECF8").ToSKColor(),
@@ -162,7 +162,7 @@ namespace Sysanix.Controls
                     StrokeCap = SKStrokeCap.Round
                 };
 
-                SKPaint paint = new SKPaint
+                using SKPaint paint = new SKPaint
                 {
                     Style = SKPaintStyle.Stroke,
                     Color = LineColor.ToSKColor(),
@@ -171,12 +171,12 @@ namespace Sysanix.Controls
                 };
 
                 SKRect rect = new SKRect(cordX, cordY, secondCordX, secondCordY);
-                SKPath pathGaugeBorder = new SKPath();
+                using SKPath pathGaugeBorder = new SKPath();
                 pathGaugeBorder.AddArc(rect, FirstAngle, SweepAngle);
 
                 canvas.DrawPath(pathGaugeBorder, GaugeBorderColor);
 
-                SKPath path = new SKPath();
+                using SKPath path = new SKPath();
                 path.AddArc(rect, FirstAngle, progressSweepAngle);
                 canvas.DrawPath(path, paint);
             }
