@@ -109,7 +109,7 @@ namespace Sysanix
 
             Preferences.Remove("betamode");
             Preferences.Remove("sysanixuser");
-            Preferences.Remove("sysanixuser");
+            Preferences.Remove("qrcode");
             Preferences.Remove("sysanix_token");
             Preferences.Remove("rfidlist");
 

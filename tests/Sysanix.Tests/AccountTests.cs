@@ -151,11 +151,14 @@ namespace Sysanix.Tests
             Assert.Contains(AppRun.server.Tokens.Values, u => u.email == "relogin@example.com");
         }
 
-        // when the saved login no longer works either, the app logs out to the login page
+        // when the saved login no longer works either, the app logs out to the login page, keeping no code that was still waiting
         [Fact]
         public void SavedLoginThatFailsLogsOut()
         {
-            AppRun first = AppRun.LoggedIn("expired@example.com");
+            AppRun first = AppRun.LoggedIn("expired@example.com", AppRun.CardOnFile);
+            AppRun.Network(false);
+            first.EnterCode("70");
+            first.Shows<ScanComplete>();
             ForgetTokens("expired@example.com");
             AppRun.ServerUser("expired@example.com").password = "changed1";
 
@@ -165,6 +168,7 @@ namespace Sysanix.Tests
             Assert.IsType<LoginPage>(second.page);
             Assert.Equal("Unable to restore user settings. Please log in and try again.", second.alerts.Single());
             Assert.DoesNotContain(AppRun.server.Tokens.Values, u => u.email == "expired@example.com");
+            Assert.Null(Xamarin.Essentials.Preferences.Get("qrcode", null));
         }
 
         // SEND mails a reset token; RESET with it sets the new password, which then logs in
