@@ -15,6 +15,7 @@ namespace Sysanix.Views
         private bool userchecked  = false;
         private bool rfidchecked  = false;
         private bool androidtimeout = false;
+        private int refreshes = 0;
 
         private string alerterror    = "Connection issues encountered. Some functionality may be limited or not available.";
         private string alertweak     = "Your Internet connection appears weak. Some functionality may be limited or not available.";
@@ -59,6 +60,7 @@ namespace Sysanix.Views
             userchecked = false;
             rfidchecked = false;
             androidtimeout       = false;
+            int refresh = ++refreshes;
 
             App.Current.RestoreBetaMode();
             App.Current.RestoreQRcode();
@@ -70,6 +72,7 @@ namespace Sysanix.Views
             {
                 Device.StartTimer(new TimeSpan(0, 0, 6), () => {
                     System.Console.WriteLine("status: Android timer");
+                    if (refresh != refreshes) { return false; }
                     if (!alertshown)
                     {
                         if (!userchecked || !rfidchecked) {

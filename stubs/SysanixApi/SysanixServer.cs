@@ -92,6 +92,7 @@ public class SysanixServer
     public List<Rfid> Rfids { get; } = new List<Rfid>();
     public HashSet<string> PaymentMethods { get; } = new HashSet<string>();
     public List<string> Messages { get; } = new List<string>();
+    public TimeSpan Delay { get; set; }     // a slow connection: each request waits this long before it is served
 
     internal WebApplication app;
     private SemaphoreSlim gate = new SemaphoreSlim(1);
@@ -154,6 +155,7 @@ public class SysanixServer
     {
         app.Use(async (c, next) =>
         {
+            await Task.Delay(Delay);
             await gate.WaitAsync();
             try { Tick(); await next(); }
             finally { gate.Release(); }

@@ -264,7 +264,7 @@ namespace Sysanix.Tests
             third.Shows<LoginPage>();
         }
 
-        // sleep shows the status tab; resume runs the status check again
+        // sleep shows the status tab; resume runs the status check again; a second check within six seconds of the first is not cut short by the first one's timer
         [Fact]
         public void SleepShowsStatusResumeChecksAgain()
         {
@@ -274,6 +274,13 @@ namespace Sysanix.Tests
             run.Settle(1);
             Assert.IsType<StatusPage>(run.page);
             App.Current.SendResume();
+            run.Shows<ScanPage>();
+            Assert.Empty(run.alerts);
+
+            run.Settle(3);
+            AppRun.server.Delay = TimeSpan.FromSeconds(4);
+            App.Current.SendResume();
+            run.Shows<StatusPage>();
             run.Shows<ScanPage>();
             Assert.Empty(run.alerts);
         }

@@ -36,6 +36,7 @@ namespace Sysanix.Tests
             Environment.SetEnvironmentVariable("SYSANIX_STRIPE_URL", server.Url);
             Environment.SetEnvironmentVariable("SYSANIX_STRIPE_KEY", "pk_test_sysanix");
             server.Billing.Paid = false;
+            server.Delay = TimeSpan.Zero;
             NewProcess();
 
             Sysanix.Host.Phone.Start();
