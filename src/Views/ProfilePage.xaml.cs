@@ -40,6 +40,9 @@ namespace Sysanix.Views
             Title = "YOUR PROFILE";
 
             chargesummaryflag = "total";
+            chargesummarytotalbg.IsVisible = true;
+            chargesummarymonthbg.IsVisible = false;
+            chargesummaryyearbg.IsVisible = false;
 
             RefreshPage();
         }

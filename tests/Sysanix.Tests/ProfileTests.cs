@@ -67,6 +67,12 @@ namespace Sysanix.Tests
             Assert.Equal(new[] { "10 kWh", "1 hrs", "$2.50" }, Totals(run));
             run.Tap(run.Label("YEAR"));
             Assert.Equal(new[] { "30 kWh", "3 hrs", "$7.50" }, Totals(run));
+            Nav(run, "history");
+            run.Shows<ChargingActivity>();
+            Nav(run, "profile");
+            run.Shows<ProfilePage>();
+            run.Until(() => Totals(run)[0] == "70 kWh");   // back on the page: TOTAL again, and highlighted
+            Assert.Equal((true, false), (run.Find<View>("chargesummarytotalbg").IsVisible, run.Find<View>("chargesummaryyearbg").IsVisible));
             run.Tap(run.Label("TOTAL"));
             Assert.Equal("70 kWh", Totals(run)[0]);
         }
