@@ -451,6 +451,7 @@ namespace Sysanix.Views
                 chargering.GaugeValue = i;
                 await Task.Delay(40);
             }
+            chargering.GaugeValue = GaugeValue;
             
         }
 

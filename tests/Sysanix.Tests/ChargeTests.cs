@@ -42,8 +42,8 @@ namespace Sysanix.Tests
             Assert.Equal("36.1 kWh", run.Find<Label>("kwh").Text);
             Assert.Equal("5:00", run.Find<Label>("duration").Text);
             Assert.Matches(@"^\$9\.0\d$", run.Find<Label>("amount").Text);
-            run.Until(() => ring.GaugeValue == 35, 5);
-            Assert.True(green > 10000, "green pixels: " + green);   // a 91° arc of the ring, 25 px wide
+            run.Until(() => ring.GaugeValue == 36, 5);
+            Assert.True(green > 10000, "green pixels: " + green);   // a 94° arc of the ring, 25 px wide
 
             run.Tap(run.Find<Image>("chargebutton"));
             run.Shows<ScanPage>();
