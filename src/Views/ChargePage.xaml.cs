@@ -351,10 +351,11 @@ namespace Sysanix.Views
             if (timeractive) { return; }
             System.Console.WriteLine("starting timer");
             timeractive = true;
+            ChargerStatusAPI timerstatus = chargestatus;
 
             Device.StartTimer(TimeSpan.FromSeconds(30), () =>
             {
-                if (App._currentstation == null) { return false; }
+                if (App._currentstation == null || chargestatus != timerstatus) { return false; }
 
                 if (App._chargeactive)
                 {
@@ -369,10 +370,11 @@ namespace Sysanix.Views
 
                     Task.Factory.StartNew(async () =>
                     {
-                        await chargestatus.ChargeStatus();
+                        await timerstatus.ChargeStatus();
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            if (chargestatus != timerstatus) { return; }
                             if (chargestatus.status == 403)
                             {
                                 ExitChargePage();

@@ -51,6 +51,21 @@ namespace Sysanix.Tests
             Transaction transaction = AppRun.server.Transactions.First(t => t.user == charge.user);
             Assert.True(transaction.tkWh >= 36, "kWh: " + transaction.tkWh);
             Assert.Empty(run.alerts);
+
+            // a new charge within the first one's 30 seconds is polled by its own timer only; a stop while its update is on the way
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            run.EnterCode("70");
+            Charging(run);
+            AppRun.server.Delay = TimeSpan.FromSeconds(4);
+            run.Settle(31);
+            AppRun.server.Delay = TimeSpan.Zero;
+            run.Tap(run.Find<Image>("chargebutton"));
+            run.Shows<ScanPage>();
+            run.Settle(4);
+            Console.SetOut(console);
+            Assert.Single(output.ToString().Split('\n'), line => line.Contains("GET /api/chargestatus/SX-0070/progress"));
         }
 
         // the server ends the charge, complete or disconnected (a notification, back to scan); a start the server refuses
